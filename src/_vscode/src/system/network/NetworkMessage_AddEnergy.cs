@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace pelvirio.src.system
+{
+    [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
+    public class NetworkMessage_AddEnergy
+    {
+    }
+}

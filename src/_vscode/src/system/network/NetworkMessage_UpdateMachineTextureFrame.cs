@@ -1,0 +1,10 @@
+using ProtoBuf;
+
+namespace pelvirio.src.system
+{
+    [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
+    public class NetworkMessage_UpdateMachineTextureFrame
+    {
+        public int value;
+    }
+}

@@ -1,0 +1,20 @@
+using Vintagestory.API;
+using Vintagestory.API.Server;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Client;
+using Vintagestory.API.Util;
+using Vintagestory.API.Config;
+using Vintagestory.GameContent;
+using Vintagestory.API.Common.CommandAbbr;
+
+namespace pelvirio.src.common.entity.inventory
+{
+    public class ItemSlotStorage : ItemSlot
+    {
+        public ItemSlotStorage(InventoryGeneric inventory) : base(inventory)
+        {
+
+        }
+    }
+}
