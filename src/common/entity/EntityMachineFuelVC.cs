@@ -9,7 +9,6 @@ using Vintagestory.API.Client;
 using Vintagestory.API.Util;
 using Vintagestory.API.Config;
 using Vintagestory.GameContent;
-using Vintagestory.API.Common.CommandAbbr;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using pelvirio;

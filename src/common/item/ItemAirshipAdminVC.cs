@@ -11,8 +11,6 @@ using Vintagestory.API.Server;
 using Vintagestory.GameContent;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Util;
-using Vintagestory.Client;
-using Vintagestory.Client.NoObf;
 namespace pelvirio.src.common.item
 {
     public class ItemAirshipAdminVC : Item
@@ -380,7 +378,7 @@ namespace pelvirio.src.common.item
                 if (byEntity is EntityPlayer)
                     playerBy = byEntity.World.PlayerByUid(((EntityPlayer)byEntity).PlayerUID);
                 byEntity.World.PlaySoundAt(new AssetLocation("sounds/player/throw"), byEntity, playerBy, false, 8f, 1f);
-                EntityType entityType = byEntity.World.GetEntityType(new AssetLocation("pelvirio:entitythrownflyingairship"));
+                EntityProperties entityType = byEntity.World.GetEntityType(new AssetLocation("pelvirio:entitythrownflyingairship"));
                 Entity entity = byEntity.World.ClassRegistry.CreateEntity(entityType);
                 ((EntityThrownMachineFlyingVC)entity).FiredBy = byEntity;
                 float num = 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f);

@@ -10,11 +10,6 @@ using Vintagestory.API;
 using Vintagestory.API.Config;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Util;
-using pelvirio.src.block.generic;
-using pelvirio.src.entity.generic;
-using Vintagestory.Client.NoObf;
-using Vintagestory.Client;
-using pelvirio.src.gui.blocks;
 
 namespace pelvirio.src.common.item
 {

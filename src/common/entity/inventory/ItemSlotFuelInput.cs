@@ -7,7 +7,6 @@ using Vintagestory.API.Client;
 using Vintagestory.API.Util;
 using Vintagestory.API.Config;
 using Vintagestory.GameContent;
-using Vintagestory.API.Common.CommandAbbr;
 using pelvirio.src.common.entity;
 
 namespace pelvirio.src.common.entity.inventory

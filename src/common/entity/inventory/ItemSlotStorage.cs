@@ -6,7 +6,6 @@ using Vintagestory.API.Client;
 using Vintagestory.API.Util;
 using Vintagestory.API.Config;
 using Vintagestory.GameContent;
-using Vintagestory.API.Common.CommandAbbr;
 
 namespace pelvirio.src.common.entity.inventory
 {

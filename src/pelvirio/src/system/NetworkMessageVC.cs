@@ -8,7 +8,6 @@ using Vintagestory.API.Server;
 using Vintagestory.API.Common.Entities;
 
 using pelvirio.src.common;
-using pelvirio.src.common.block;
 using pelvirio.src.common.entity;
 using pelvirio.src.common.item;
 
