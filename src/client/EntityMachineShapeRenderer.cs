@@ -147,7 +147,7 @@ namespace pelvirio.src.client
             //Get Engine Shape
             CompositeShape csEngine = new CompositeShape { Base = new AssetLocation("pelvirio:shapes/entity/machine/flying/engine0.json") };
             Shape entityShapeEngine = new Shape();
-            AssetLocation shapePathForLoggingEngine = csEngine.Base.CopyWithPath(("shapes/entity/machine/flying/engine" + machine.GetModelFrame().ToString() + ".json"));
+            AssetLocation shapePathForLoggingEngine = csEngine.Base.CopyWithPath(("shapes/entity/machine/flying/engine" + machine.GetModelEngine().ToString() + ".json"));
             IAsset assetEngine = this.capi.Assets.TryGet(shapePathForLoggingEngine, true);
             if (assetEngine == null) {
                 this.capi.World.Logger.Error("Entity shape {0} for entity {1} not found, was supposed to be at {2}. Entity will be invisible!", new object[]
@@ -175,7 +175,7 @@ namespace pelvirio.src.client
             //Get Module Shape
             CompositeShape csModule = new CompositeShape { Base = new AssetLocation("pelvirio:shapes/entity/machine/flying/module0.json") };
             Shape entityShapeModule = new Shape();
-            AssetLocation shapePathForLoggingModule = csModule.Base.CopyWithPath(("shapes/entity/machine/flying/module" + machine.GetModelFrame().ToString() + ".json"));
+            AssetLocation shapePathForLoggingModule = csModule.Base.CopyWithPath(("shapes/entity/machine/flying/module" + machine.GetModelModule().ToString() + ".json"));
             IAsset assetModule = this.capi.Assets.TryGet(shapePathForLoggingModule, true);
             if (assetModule == null) {
                 this.capi.World.Logger.Error("Entity shape {0} for entity {1} not found, was supposed to be at {2}. Entity will be invisible!", new object[]
