@@ -31,7 +31,7 @@ for (int i = 0; i < 100 && machine == null; i++)
     host.Tick();
     machine = host.ServerEntities("pelvirio:entitymachineflyingairshipv1").FirstOrDefault();
 }
-host.Ticks(10);
+host.Ticks(60);
 Console.WriteLine("The machine stands: " + machine.Code + " named " + machine.GetName());
 
 host.LookAt("player1", machine);
@@ -48,7 +48,9 @@ main.ClickButton("OnTogglePower");
 host.Ticks(20);
 
 Console.WriteLine("Position before: " + machine.ServerPos.XYZ);
-host.SetControls("player1", controls => controls.Forward = true);
+host.SetControls("player1", controls => controls.Jump = true);
+host.Ticks(30);
+host.SetControls("player1", controls => { controls.Jump = false; controls.Forward = true; });
 host.Ticks(30);
 host.SetControls("player1", controls => controls.Forward = false);
 Console.WriteLine("Position after:  " + machine.ServerPos.XYZ);
@@ -63,7 +65,7 @@ foreach (string text in dialog.Composers["vc-machinedialog-main-overlay"].Texts.
     Console.WriteLine("  " + text);
 }
 Console.WriteLine();
-Console.WriteLine("Chat:");
+Console.WriteLine("Chat:" + (host.ChatMessages("player1").Count == 0 ? " (none)" : ""));
 foreach (string message in host.ChatMessages("player1"))
 {
     Console.WriteLine("  " + message);
