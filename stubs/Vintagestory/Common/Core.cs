@@ -293,11 +293,6 @@ namespace Vintagestory.API.Config
             }
         }
 
-        public static bool HasTranslation(string key)
-        {
-            return entries.ContainsKey(key.Contains(':') ? key : "game:" + key);
-        }
-
         public static string Get(string key, params object[] args)
         {
             if (!entries.TryGetValue(key.Contains(':') ? key : "game:" + key, out string text))

@@ -18,8 +18,8 @@ namespace Vintagestory.Host
     {
         public ServerCoreAPI Server;
         public ClientCoreAPI Client;
-        public List<ModSystem> ServerModSystems = new List<ModSystem>();
-        public List<ModSystem> ClientModSystems = new List<ModSystem>();
+        public List<ModSystem> ServerModSystems;
+        public List<ModSystem> ClientModSystems;
         public string ModId;
         public string LocalPlayerUid;
         HashSet<long> syncedEntityIds = new HashSet<long>();
@@ -52,32 +52,35 @@ namespace Vintagestory.Host
             List<Type> modSystemTypes = modAssembly.GetTypes().Where(type => typeof(ModSystem).IsAssignableFrom(type) && !type.IsAbstract).ToList();
 
             host.Server = new ServerCoreAPI(new GameWorld(EnumAppSide.Server), assets, configFolder);
-            foreach (Type type in modSystemTypes)
-            {
-                ModSystem system = (ModSystem)Activator.CreateInstance(type);
-                if (!system.ShouldLoad(EnumAppSide.Server)) continue;
-                host.ServerModSystems.Add(system);
-                system.Start(host.Server);
-                system.StartServerSide(host.Server);
-            }
+            host.ServerModSystems = StartModSystems(modSystemTypes, host.Server, system => system.StartServerSide(host.Server));
             host.LoadTypes(host.ServerWorld, assets);
 
             ClientNetworkAPI clientNetwork = new ClientNetworkAPI() { Server = host.Server };
             host.Client = new ClientCoreAPI(new ClientGameWorld(), assets, configFolder, clientNetwork);
-            foreach (Type type in modSystemTypes)
-            {
-                ModSystem system = (ModSystem)Activator.CreateInstance(type);
-                if (!system.ShouldLoad(EnumAppSide.Client)) continue;
-                host.ClientModSystems.Add(system);
-                system.Start(host.Client);
-                system.StartClientSide(host.Client);
-            }
+            host.ClientModSystems = StartModSystems(modSystemTypes, host.Client, system => system.StartClientSide(host.Client));
             host.LoadTypes(host.ClientWorld, assets);
             foreach (ServerNetworkChannel channel in host.Server.ServerNetwork.Channels.Values)
             {
                 channel.Client = clientNetwork;
             }
             return host;
+        }
+
+        /// <summary>
+        /// One side's mod systems that load on it: Start, then the side's own start
+        /// </summary>
+        static List<ModSystem> StartModSystems(List<Type> modSystemTypes, ICoreAPI api, Action<ModSystem> startSide)
+        {
+            List<ModSystem> systems = new List<ModSystem>();
+            foreach (Type type in modSystemTypes)
+            {
+                ModSystem system = (ModSystem)Activator.CreateInstance(type);
+                if (!system.ShouldLoad(api.Side)) continue;
+                systems.Add(system);
+                system.Start(api);
+                startSide(system);
+            }
+            return systems;
         }
 
         /// <summary>
@@ -335,7 +338,7 @@ namespace Vintagestory.Host
         // TICKING //
 
         /// <summary>
-        /// One game tick of dt seconds on both sides: tick listeners by their interval, entity ticks, plain movement on the server, then the sync to the client
+        /// One game tick of dt seconds on both sides: tick listeners by their interval, entity ticks, plain movement on the server (where dead entities that may despawn leave), then the sync to the client
         /// </summary>
         public void Tick(float dt = 1 / 30f)
         {
@@ -358,7 +361,10 @@ namespace Vintagestory.Host
 
             foreach (Entity entity in ServerWorld.LoadedEntities.Values.ToList())
             {
-                if (!(entity is EntityPlayer)) Move(entity, dt);
+                if (entity is EntityPlayer) continue;
+                // as the game's server does, an entity that died and may despawn leaves the world
+                if (!entity.Alive && entity.AllowDespawn) ServerWorld.DespawnEntity(entity, EnumDespawnReason.Death);
+                else Move(entity, dt);
             }
 
             Sync();
