@@ -106,7 +106,7 @@ namespace pelvirio.Tests
         {
             foreach (var (stop, pieces) in new (Action<HostRunner, EntityMachineBaseVC, GuiDialog>, int)[]
             {
-                ((host, machine, dialog) => dialog.Main().ClickButton("OnTogglePower"), 4),
+                ((host, machine, dialog) => dialog.MainComposer().ClickButton("OnTogglePower"), 4),
                 ((host, machine, dialog) => host.Ticks(4, 0.5f), 1),
                 ((host, machine, dialog) => machine.Set("status-broken", true), 4)
             })

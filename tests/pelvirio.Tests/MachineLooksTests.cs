@@ -18,7 +18,7 @@ namespace pelvirio.Tests
             var run = Aboard.Start();
             run.machine.Set("fuel-energyactive", energy);
             run.host.Tick();
-            run.dialog.Main().ClickTab(1);
+            run.dialog.MainComposer().ClickTab(1);
             return run;
         }
 
@@ -38,9 +38,9 @@ namespace pelvirio.Tests
         {
             var (host, machine, dialog) = Customizing(50);
 
-            dialog.Main().TypeText("vc-chatinput", "Skylark");
-            dialog.Main().ClickButton("OnUpdateMachineName");
-            dialog.Main().ClickButton("OnUpdateTextureFrame3");
+            dialog.MainComposer().TypeText("vc-chatinput", "Skylark");
+            dialog.MainComposer().ClickButton("OnUpdateMachineName");
+            dialog.MainComposer().ClickButton("OnUpdateTextureFrame3");
             host.Tick();
 
             var copy = (EntityMachineBaseVC)host.ClientCopy(machine);
@@ -48,7 +48,7 @@ namespace pelvirio.Tests
             Assert.Equal("Skylark", machine.WatchedAttributes.GetString("vc-machine-visual-stored-name"));
             Assert.Equal(new[] { 3, 20 }, new[] { copy.GetTextureFrame(), copy.GetEnergyActive() });
 
-            dialog.Main().ClickButton("OnUpdateTextureFrame0");
+            dialog.MainComposer().ClickButton("OnUpdateTextureFrame0");
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineModelFrame() { value = 1 });
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineModelEngine() { value = 2 });
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineModelModule() { value = 3 });
@@ -65,9 +65,9 @@ namespace pelvirio.Tests
         {
             var (host, machine, dialog) = Customizing(70);
 
-            dialog.Main().ClickButton("OnUpdateTextureEngine2");
-            dialog.Main().ClickButton("OnUpdateTextureModule5");
-            dialog.Main().ClickButton("OnUpdateTextureBase10");
+            dialog.MainComposer().ClickButton("OnUpdateTextureEngine2");
+            dialog.MainComposer().ClickButton("OnUpdateTextureModule5");
+            dialog.MainComposer().ClickButton("OnUpdateTextureBase10");
             host.Ticks(16);
 
             Assert.Equal(new[] { 2, 5, 10 }, new[] { machine.GetTextureEngine(), machine.GetTextureModule(), machine.GetTextureBase() });
@@ -81,12 +81,12 @@ namespace pelvirio.Tests
         {
             var (host, machine, dialog) = Customizing(19);
 
-            dialog.Main().ClickButton("OnUpdateTextureModule4");
-            dialog.Main().ClickButton("OnUpdateTextureBase1");
+            dialog.MainComposer().ClickButton("OnUpdateTextureModule4");
+            dialog.MainComposer().ClickButton("OnUpdateTextureBase1");
             machine.Set("fuel-energyactive", 9);
             host.Tick();
-            dialog.Main().TypeText("vc-chatinput", "Skylark");
-            dialog.Main().ClickButton("OnUpdateMachineName");
+            dialog.MainComposer().TypeText("vc-chatinput", "Skylark");
+            dialog.MainComposer().ClickButton("OnUpdateMachineName");
             host.Ticks(16);
 
             var copy = (EntityMachineBaseVC)host.ClientCopy(machine);
@@ -103,7 +103,7 @@ namespace pelvirio.Tests
             MeshRef first = renderer.MeshRefOpaque;
             Assert.Equal(Baked(host, machine, "frame0"), Drawn(host, machine, "frame").Single());
 
-            dialog.Main().ClickButton("OnUpdateTextureFrame3");
+            dialog.MainComposer().ClickButton("OnUpdateTextureFrame3");
             host.Ticks(16);
 
             Assert.True(first.Disposed);

@@ -34,23 +34,23 @@ namespace pelvirio.Tests
         {
             var run = Start(stored, config);
             run.host.Fuel(run.dialog, "game:charcoal", pieces);
-            run.dialog.Main().ClickButton("OnTogglePower");
+            run.dialog.MainComposer().ClickButton("OnTogglePower");
             run.host.Tick(0.5f);
             return run;
         }
 
-        public static GuiComposer Main(this GuiDialog dialog) => dialog.Composers["vc-machinedialog-main"];
+        public static GuiComposer MainComposer(this GuiDialog dialog) => dialog.Composers["vc-machinedialog-main"];
 
         public static GuiComposer Overlay(this GuiDialog dialog) => dialog.Composers["vc-machinedialog-main-overlay"];
 
-        public static int[] Grid(this GuiDialog dialog, string key) => dialog.Main().Elements.Single(e => e.Kind == "slotgrid" && e.Key == key).Slots;
+        public static int[] Grid(this GuiDialog dialog, string key) => dialog.MainComposer().Elements.Single(e => e.Kind == "slotgrid" && e.Key == key).Slots;
 
-        public static string[] Buttons(this GuiDialog dialog, string prefix) => dialog.Main().Elements.Where(e => e.Kind == "button").Select(e => e.Handler.Method.Name).Where(name => name.StartsWith(prefix)).ToArray();
+        public static string[] Buttons(this GuiDialog dialog, string prefix) => dialog.MainComposer().Elements.Where(e => e.Kind == "button").Select(e => e.Handler.Method.Name).Where(name => name.StartsWith(prefix)).ToArray();
 
         public static bool Fuel(this HostRunner host, GuiDialog dialog, string code, int quantity, string grid = "fuelSlotVC", int slot = 0)
         {
             host.GiveMouseSlot(P, code, quantity);
-            bool put = dialog.Main().PutIntoSlot(grid, slot, host.ClientPlayer(P).InventoryManager.MouseItemSlot, quantity);
+            bool put = dialog.MainComposer().PutIntoSlot(grid, slot, host.ClientPlayer(P).InventoryManager.MouseItemSlot, quantity);
             host.Tick();
             return put;
         }
@@ -93,13 +93,13 @@ namespace pelvirio.Tests
             GuiDialog dialog = Assert.Single(host.OpenedDialogs);
             Assert.Equal("GuiDialogMachine", dialog.GetType().Name);
             Assert.Equal(new[] { "Health : 20 / 20", "Energy : 0 / 150", "Durability : 50%", "Active fuel", "Total fuel time", "---" }, dialog.Overlay().Texts.Distinct());
-            Assert.Equal(new[] { "Frame : Tier 2", "Engine : Tier 1", "Module : Tier 3" }, dialog.Main().Texts.Where(text => text.Contains(" : Tier ")));
+            Assert.Equal(new[] { "Frame : Tier 2", "Engine : Tier 1", "Module : Tier 3" }, dialog.MainComposer().Texts.Where(text => text.Contains(" : Tier ")));
             Assert.Equal(Enumerable.Range(1, 16), dialog.Grid("storageSlot"));
 
-            dialog.Main().ClickTab(1);
+            dialog.MainComposer().ClickTab(1);
 
-            Assert.Contains("Customize menu : Flying machine", dialog.Main().Texts);
-            Assert.Contains("vc-chatinput", dialog.Main().Elements.Where(e => e.Kind == "chatinput").Select(e => e.Key));
+            Assert.Contains("Customize menu : Flying machine", dialog.MainComposer().Texts);
+            Assert.Contains("vc-chatinput", dialog.MainComposer().Elements.Where(e => e.Kind == "chatinput").Select(e => e.Key));
             Assert.Equal(new[] { "OnUpdateMachineName" }, dialog.Buttons("OnUpdateMachine"));
             Assert.Equal(44, dialog.Buttons("OnUpdateTexture").Length);
         }
@@ -112,7 +112,7 @@ namespace pelvirio.Tests
             {
                 machine.Set("tier-module", tier);
                 host.Tick();
-                dialog.Main().ClickTab(0);
+                dialog.MainComposer().ClickTab(0);
 
                 Assert.Equal(Enumerable.Range(1, 4 + 4 * tier), dialog.Grid("storageSlot"));
             }
@@ -127,7 +127,7 @@ namespace pelvirio.Tests
             Assert.Equal("2x game:charcoal", machine.inventory[0].ToString());
             Assert.Contains("40s", dialog.Overlay().Texts);
 
-            dialog.Main().ClickButton("OnTogglePower");
+            dialog.MainComposer().ClickButton("OnTogglePower");
             Assert.True(machine.IsPoweredOn());
             host.Tick(0.5f);
             Assert.Equal(40, machine.Get("fuel-burntimeactive"));
@@ -154,7 +154,7 @@ namespace pelvirio.Tests
             {
                 var (host, machine, dialog) = Aboard.Start(config: config);
                 Assert.True(host.Fuel(dialog, fuels[i], 1));
-                dialog.Main().ClickButton("OnTogglePower");
+                dialog.MainComposer().ClickButton("OnTogglePower");
                 host.Tick(0.5f);
 
                 Assert.Equal((i + 1) * 2, machine.Get("fuel-burntimeactive"));
@@ -215,7 +215,7 @@ namespace pelvirio.Tests
             host.Fuel(dialog, "game:coke", 5);
             Assert.True(host.Fuel(dialog, "game:charcoal", 3, "storageSlot", 1));
 
-            dialog.Main().ClickButton("OnConvertMachineToItem");
+            dialog.MainComposer().ClickButton("OnConvertMachineToItem");
             host.Tick();
 
             Assert.Empty(host.ServerEntities("pelvirio:entitymachineflyingairshipv1"));
@@ -236,10 +236,10 @@ namespace pelvirio.Tests
             var (host, machine, dialog) = Aboard.Start();
             machine.Set("fuel-energyactive", 120);
             host.Tick();
-            dialog.Main().ClickTab(1);
+            dialog.MainComposer().ClickTab(1);
             Assert.Equal(new[] { "OnConvertMachineToItemV2", "OnConvertMachineToItemV3" }, dialog.Buttons("OnConvertMachineToItemV"));
 
-            dialog.Main().ClickButton("OnConvertMachineToItemV2");
+            dialog.MainComposer().ClickButton("OnConvertMachineToItemV2");
             host.Tick();
 
             Assert.Empty(host.ServerEntities("pelvirio:entitymachineflyingairshipv1"));
@@ -251,8 +251,8 @@ namespace pelvirio.Tests
             var (host2, machine2, dialog2) = Aboard.Start();
             machine2.Set("fuel-energyactive", 99);
             host2.Tick();
-            dialog2.Main().ClickTab(1);
-            dialog2.Main().ClickButton("OnConvertMachineToItemV3");
+            dialog2.MainComposer().ClickTab(1);
+            dialog2.MainComposer().ClickButton("OnConvertMachineToItemV3");
             host2.Tick();
 
             Assert.True(machine2.Alive);

@@ -58,7 +58,6 @@ namespace Vintagestory.API.Client
         public bool ShouldLoop;
         public bool DisposeOnFinish = true;
         public Vec3f Position;
-        public float Volume = 1f;
         public float Range = 32f;
     }
 

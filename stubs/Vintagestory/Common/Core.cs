@@ -243,7 +243,6 @@ namespace Vintagestory.API.Common
 
     public class DamageSource
     {
-        public Entity SourceEntity;
     }
 
     public class EntitySelection

@@ -263,16 +263,9 @@ namespace Vintagestory.API.Datastructures
 
         public bool Exists => token != null && token.Type != JTokenType.Null;
 
-        public JToken Token => token;
-
         public int AsInt(int defaultValue = 0)
         {
             return Exists ? token.Value<int>() : defaultValue;
-        }
-
-        public bool AsBool(bool defaultValue = false)
-        {
-            return Exists ? token.Value<bool>() : defaultValue;
         }
 
         public float AsFloat(float defaultValue = 0)

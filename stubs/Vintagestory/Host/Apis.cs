@@ -94,6 +94,9 @@ namespace Vintagestory.Host
 
         public event Action ReloadShapes;
 
+        /// <summary>
+        /// The player reloads the shapes, as the game's debug command does
+        /// </summary>
         public void TriggerReloadShapes()
         {
             ReloadShapes?.Invoke();
