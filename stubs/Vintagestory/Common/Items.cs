@@ -318,20 +318,23 @@ namespace Vintagestory.API.Common
         }
 
         /// <summary>
-        /// Takes the stacks of the tree, resolved against this side's world
+        /// Takes the stacks of the tree, resolved against this side's world, and tells of the slots that changed
         /// </summary>
         public void FromTreeAttributes(ITreeAttribute tree)
         {
             ITreeAttribute slots = tree.GetTreeAttribute("slots");
+            List<int> changed = new List<int>();
             for (int i = 0; i < Count; i++)
             {
                 ItemStack stack = slots?.GetItemstack(i.ToString())?.Clone();
                 if (stack != null && !stack.ResolveBlockOrItem(Api.World)) stack = null;
+                ItemStack old = this[i].Itemstack;
+                if (old == null ? stack != null : stack == null || old.StackSize != stack.StackSize || !old.Equals(Api.World, stack)) changed.Add(i);
                 this[i].Itemstack = stack;
             }
-            for (int i = 0; i < Count; i++)
+            foreach (int slotId in changed)
             {
-                SlotModified?.Invoke(i);
+                SlotModified?.Invoke(slotId);
             }
         }
     }
