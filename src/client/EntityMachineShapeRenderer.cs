@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -15,6 +16,7 @@ namespace pelvirio.src.client
     public class EntityMachineShapeRenderer : EntityShapeRenderer
     {
         ITexPositionSource newdefaultTexSource;
+        long machineInfoListenerId;
 
         /// <summary>
         /// Machine Render extends EntityShapeRender to reuse its methods
@@ -42,7 +44,7 @@ namespace pelvirio.src.client
 
             eagent = entity as EntityAgent;
             //Checks through the Tick whether the entity asks for a visual refresh and refreshes the tesselation
-            api.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
+            machineInfoListenerId = api.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
             api.Event.ReloadShapes += MarkShapeModified;
             eagent.IsShadowRendered = false;
         }
@@ -200,7 +202,7 @@ namespace pelvirio.src.client
 
 
 
-            ShapeElement[] elements = new ShapeElement[] { };
+            ShapeElement[] elements = new Shape[] { entityShape0, entityShape, entityShapeEngine, entityShapeModule }.SelectMany(part => part.Elements ?? new ShapeElement[] { }).ToArray();
             Shape entityShapeMultipart = new Shape { Elements = elements };
             this.applyMachineTextures(machine);
 
@@ -208,7 +210,7 @@ namespace pelvirio.src.client
             {
                 MeshData md;
                 try {
-                    this.capi.Tesselator.TesselateShapeWithJointIds("entity-machine-flying-airship-base", entityShapeBase, out md, this, new Vec3f(compositeShapeBase.rotateX, compositeShapeBase.rotateY, compositeShapeBase.rotateZ), compositeShapeBase.QuantityElements, compositeShapeBase.SelectiveElements);
+                    this.capi.Tesselator.TesselateShapeWithJointIds("entity-machine-flying-airship-base", entityShapeMultipart, out md, this, new Vec3f(compositeShapeBase.rotateX, compositeShapeBase.rotateY, compositeShapeBase.rotateZ), compositeShapeBase.QuantityElements, compositeShapeBase.SelectiveElements);
                     md.Translate(compositeShapeBase.offsetX, compositeShapeBase.offsetY, compositeShapeBase.offsetZ);
                 }
                 catch (Exception e) {
@@ -250,7 +252,8 @@ namespace pelvirio.src.client
 
         protected void applyMachineTextures(EntityMachineBaseVC machineIn)
         {
-            Dictionary<string, CompositeTexture> textureDict = this.entity.Properties.Client.Textures;
+            Dictionary<string, CompositeTexture> textureDict = new Dictionary<string, CompositeTexture>(this.entity.Properties.Client.Textures);
+            this.extraTexturesByTextureName = textureDict;
             //Edit the Texture Dictionary to use the correct Textures
             //Edit Frame Texture
             if (machineIn.GetTextureFrame() == 0) {
@@ -402,6 +405,12 @@ namespace pelvirio.src.client
             this.newdefaultTexSource = this.GetTextureSource();
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            capi.Event.UnregisterGameTickListener(machineInfoListenerId);
+            capi.Event.ReloadShapes -= MarkShapeModified;
+        }
 
     }
 }

@@ -27,12 +27,12 @@ namespace pelvirio.Tests
         /// <summary>
         /// The player takes n of the kit, sneaks (or not), looks at the machine (or at nothing), uses the kit, and the client follows
         /// </summary>
-        static void UseKit(HostRunner host, Entity machine, string code, int n = 1, bool sneak = true)
+        static void UseKit(HostRunner host, Entity machine, string code, int n = 1, bool sneak = true, bool releasedEarly = false)
         {
             host.SetControls(P, c => c.Sneak = sneak);
             host.LookAt(P, machine);
             host.GiveRightHand(P, code, n);
-            host.UseHeldItem(P, 0.5f);
+            host.UseHeldItem(P, 0.5f, releasedEarly);
             host.Tick();
         }
 
@@ -52,6 +52,9 @@ namespace pelvirio.Tests
                 for (int tier = 1; tier <= 3; tier++)
                 {
                     var (host, machine) = Machine(attributes => attributes.SetInt("vc-machine-tier-" + part, tier - 1));
+
+                    UseKit(host, machine, "pelvirio:machineupgradetier" + part + "-" + tier, 2, releasedEarly: true);
+                    Assert.Equal(new[] { tier - 1, 2 }, new[] { Watched(host, machine, "vc-machine-tier-" + part), InHand(host) });
 
                     UseKit(host, machine, "pelvirio:machineupgradetier" + part + "-" + tier, 2);
 

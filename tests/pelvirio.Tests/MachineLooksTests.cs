@@ -101,6 +101,8 @@ namespace pelvirio.Tests
             var (host, machine, dialog) = Customizing(20);
             var renderer = (EntityShapeRenderer)host.Client.EntityRenderers[machine.EntityId];
             MeshRef first = renderer.MeshRefOpaque;
+            var typeFrame = host.ClientCopy(machine).Properties.Client.Textures["frame"];
+            Assert.Equal(new[] { "rope", "seat", "frame", "engine", "module" }, first.Data.TextureCodes.Distinct());
             Assert.Equal(Baked(host, machine, "frame0"), Drawn(host, machine, "frame").Single());
 
             dialog.MainComposer().ClickButton("OnUpdateTextureFrame3");
@@ -108,6 +110,7 @@ namespace pelvirio.Tests
 
             Assert.True(first.Disposed);
             Assert.Equal(Baked(host, machine, "frame3"), Drawn(host, machine, "frame").Single());
+            Assert.Same(typeFrame, host.ClientCopy(machine).Properties.Client.Textures["frame"]);
 
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineModelEngine() { value = 0 });
             MeshRef second = renderer.MeshRefOpaque;

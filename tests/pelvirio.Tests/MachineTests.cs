@@ -214,12 +214,14 @@ namespace pelvirio.Tests
             });
             host.Fuel(dialog, "game:coke", 5);
             Assert.True(host.Fuel(dialog, "game:charcoal", 3, "storageSlot", 1));
+            object[] gone = { machine, host.ClientCopy(machine), host.Client.EntityRenderers[machine.EntityId] };
 
             dialog.MainComposer().ClickButton("OnConvertMachineToItem");
             host.Tick();
 
             Assert.Empty(host.ServerEntities("pelvirio:entitymachineflyingairshipv1"));
             Assert.Null(host.ClientCopy(machine));
+            Assert.DoesNotContain(host.ServerWorld.TickListeners.Concat(host.ClientWorld.TickListeners), listener => gone.Contains(listener.OnGameTick.Target));
             Assert.Null(host.ServerPlayer(P).Entity.MountedOn);
             var items = host.ServerWorld.LoadedEntities.Values.OfType<EntityItem>().Select(e => e.Itemstack).ToList();
             Assert.Equal(new[] { "1x pelvirio:machineflyingairshipv1", "3x game:charcoal" }, items.Select(stack => stack.ToString()));

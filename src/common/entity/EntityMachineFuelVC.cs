@@ -28,6 +28,10 @@ namespace pelvirio.src.common.entity
 
         Random random = new Random(); // initialize random variable
 
+        private long fuelListenerId = 0;
+        private long energyListenerId = 0;
+        private long durabilityListenerId = 0;
+
         public EntityMachineFuelVC() : base()
         {
 
@@ -37,9 +41,18 @@ namespace pelvirio.src.common.entity
         {
             base.Initialize(properties, api, InChunkIndex3d);
 
-            api.World.RegisterGameTickListener(MainFuelLogic, 500);
-            api.World.RegisterGameTickListener(MainEnergyLogic, 1000);
-            api.World.RegisterGameTickListener(MainDurabilityLogic, 1000);
+            fuelListenerId = api.World.RegisterGameTickListener(MainFuelLogic, 500);
+            energyListenerId = api.World.RegisterGameTickListener(MainEnergyLogic, 1000);
+            durabilityListenerId = api.World.RegisterGameTickListener(MainDurabilityLogic, 1000);
+        }
+
+        public override void OnEntityDespawn(EntityDespawnData despawn)
+        {
+            base.OnEntityDespawn(despawn);
+
+            Api.World.UnregisterGameTickListener(fuelListenerId);
+            Api.World.UnregisterGameTickListener(energyListenerId);
+            Api.World.UnregisterGameTickListener(durabilityListenerId);
         }
 
         /// <summary>  
@@ -233,7 +246,7 @@ namespace pelvirio.src.common.entity
 
                 if (!IsBurningFuel())
                 {
-                    if (MountedBy != null && !inventory[0].Empty)
+                    if (MountedBy != null && !inventory[0].Empty && World.Side == EnumAppSide.Server)
                     {
                         ItemStack consumeitemstack = inventory[0].Itemstack;
                         WatchedAttributes.SetInt("vc-machine-fuel-burntimeactive", GetItemBurnTime(consumeitemstack)); //sets burn time based off fuel type
@@ -277,7 +290,7 @@ namespace pelvirio.src.common.entity
         {
             ICoreClientAPI capi = Api as ICoreClientAPI;
 
-            if (inventory[0].Empty)
+            if (stack == null)
             {
                 return 0;
             }

@@ -33,6 +33,7 @@ namespace Vintagestory.API.Client
     {
         event Action ReloadShapes;
         long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval);
+        void UnregisterGameTickListener(long listenerId);
         void EnqueueMainThreadTask(Action action, string code);
     }
 

@@ -267,5 +267,9 @@ namespace Vintagestory.API.Client
         public virtual void RenderToGui(float dt, double posX, double posY, double posZ, float yawDelta, float size)
         {
         }
+
+        public virtual void Dispose()
+        {
+        }
     }
 }

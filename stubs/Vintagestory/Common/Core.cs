@@ -245,6 +245,11 @@ namespace Vintagestory.API.Common
     {
     }
 
+    public class EntityDespawnData
+    {
+        public EnumDespawnReason Reason;
+    }
+
     public class EntitySelection
     {
         public Entity Entity;

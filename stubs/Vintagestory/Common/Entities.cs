@@ -180,6 +180,10 @@ namespace Vintagestory.API.Common.Entities
         {
         }
 
+        public virtual void OnEntityDespawn(EntityDespawnData despawn)
+        {
+        }
+
         public virtual void OnGameTick(float dt)
         {
             foreach (EntityBehavior behavior in SidedBehaviors.ToList())

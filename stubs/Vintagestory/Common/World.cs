@@ -26,6 +26,7 @@ namespace Vintagestory.API.Common
         void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval);
+        void UnregisterGameTickListener(long listenerId);
     }
 
     public interface IPlayer

@@ -107,6 +107,11 @@ namespace Vintagestory.Host
             return world.RegisterGameTickListener(onGameTick, millisecondInterval);
         }
 
+        public void UnregisterGameTickListener(long listenerId)
+        {
+            world.UnregisterGameTickListener(listenerId);
+        }
+
         /// <summary>
         /// The main thread's tasks run at once here
         /// </summary>

@@ -465,8 +465,7 @@ namespace Vintagestory.Host
             foreach (Entity copy in ClientWorld.LoadedEntities.Values.ToList())
             {
                 if (copy is EntityPlayer || ServerWorld.LoadedEntities.ContainsKey(copy.EntityId)) continue;
-                copy.Alive = false;
-                ClientWorld.LoadedEntities.Remove(copy.EntityId);
+                ClientWorld.DespawnEntity(copy, EnumDespawnReason.Removed);
             }
             foreach (IPlayer player in ServerWorld.Players)
             {
@@ -476,7 +475,9 @@ namespace Vintagestory.Host
             }
             foreach (long entityId in Client.EntityRenderers.Keys.ToList())
             {
-                if (!ClientWorld.LoadedEntities.ContainsKey(entityId)) Client.EntityRenderers.Remove(entityId);
+                if (ClientWorld.LoadedEntities.ContainsKey(entityId)) continue;
+                Client.EntityRenderers[entityId].Dispose();
+                Client.EntityRenderers.Remove(entityId);
             }
         }
     }

@@ -114,6 +114,7 @@ namespace Vintagestory.Host
         {
             entity.Alive = false;
             LoadedEntities.Remove(entity.EntityId);
+            entity.OnEntityDespawn(new EntityDespawnData() { Reason = reason });
         }
 
         public void SpawnParticles(SimpleParticleProperties particleProperties, IPlayer dualCallByPlayer = null)
@@ -136,6 +137,11 @@ namespace Vintagestory.Host
             TickListener listener = new TickListener() { Id = ++nextListenerId, OnGameTick = onGameTick, Interval = millisecondInterval };
             TickListeners.Add(listener);
             return listener.Id;
+        }
+
+        public void UnregisterGameTickListener(long listenerId)
+        {
+            TickListeners.RemoveAll(listener => listener.Id == listenerId);
         }
     }
 

@@ -43,7 +43,7 @@ namespace pelvirio.src.common.item
                 Entity entity = entitySel.Entity;
                 if (entitySel.Entity is EntityMachineBaseVC)
                 {
-                     if(entity.WatchedAttributes.GetBool("vc-machine-status-broken", false))
+                     if(!entity.WatchedAttributes.GetBool("vc-machine-status-broken", false))
                      {
                         return true;
                      }
