@@ -192,7 +192,7 @@ namespace pelvirio.src.common.entity
 
         protected void MachineMomentumApplied(EntityAgent machineIn, Entity mountedentity, float dt)
         {
-            Block liquidBlock = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05000000074505806), (int)Pos.Z);
+            Block liquidBlock = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05f), (int)Pos.Z);
 
             if (WatchedAttributes.HasAttribute("vc-machine-input-turnleft") == true)
             {
@@ -271,10 +271,10 @@ namespace pelvirio.src.common.entity
 
                     double nowvar = (WatchedAttributes.GetBool("vc-machine-input-forward") == true ? -num3 : 0.0f) + (WatchedAttributes.GetBool("vc-machine-input-backward") == true ? num3 * 0.5 : 0.0f);
                     double nowvar2 = 0.0f;
-                    double num4 = Math.Cos(1.5707963267948966 - ServerPos.Yaw);
-                    double num5 = Math.Sin(1.5707963267948966 - ServerPos.Yaw);
+                    double num4 = Math.Cos(Math.PI / 2 - ServerPos.Yaw);
+                    double num5 = Math.Sin(Math.PI / 2 - ServerPos.Yaw);
                     controls.WalkVector.Set(nowvar2 * num4 - nowvar * num5, 0.0f, nowvar2 * num5 + nowvar * num4);
-                    double walkSpeedMultiplier = GetWalkSpeedMultiplier(0.30000001192092896);
+                    double walkSpeedMultiplier = GetWalkSpeedMultiplier(0.3f);
                     motionDelta.Set(motionDelta.X + (controls.WalkVector.X * walkSpeedMultiplier - motionDelta.X) * liquidBlock.DragMultiplier, 0.0f, motionDelta.Z + (controls.WalkVector.Z * walkSpeedMultiplier - motionDelta.Z) * liquidBlock.DragMultiplier);
                     ServerPos.Motion.Add(motionDelta.X, 0.0f, motionDelta.Z);
                     controls.CalcMovementVectors(ServerPos, dt);
@@ -813,11 +813,11 @@ namespace pelvirio.src.common.entity
         {
             if (IsBroken())
             {
-                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.014999999664723873 * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * (double)dt * 4.0;
+                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.015f * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * (double)dt * 4.0;
             }
             else
             {
-                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.014999999664723873 * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * (double)dt * 2.0;
+                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.015f * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * (double)dt * 2.0;
             }
         }
 

@@ -158,7 +158,7 @@ namespace pelvirio.src.common.entity
                 double horiOffset = 0.0;
                 double backOffset = 0.8;
 
-                Vec3d vec = Pos.XYZ.Add(horiOffset * offsetX - backOffset * offsetZ, 1.100000023841858, horiOffset * offsetZ + backOffset * offsetX);
+                Vec3d vec = Pos.XYZ.Add(horiOffset * offsetX - backOffset * offsetZ, 1.1f, horiOffset * offsetZ + backOffset * offsetX);
 
                 SpawnRunningSmokeParticles(World, vec);
             }
@@ -557,7 +557,7 @@ namespace pelvirio.src.common.entity
             }
             if (WatchedAttributes.GetBool("vc-machine-input-forward", false))
             {
-                Block blockAccesser = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05000000074505806), (int)Pos.Z);
+                Block blockAccesser = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05f), (int)Pos.Z);
 
                 //MOVEMENT SPEED
                 double movespeed = (double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier;
@@ -589,7 +589,7 @@ namespace pelvirio.src.common.entity
 
                 controls.CalcMovementVectors(ServerPos, dt);
             }
-            World.PlaySoundAt(new AssetLocation("sounds/block/anvil1"), SidedPos.XYZ.X, SidedPos.XYZ.Y, SidedPos.XYZ.Z, null, false, 16f, 0.200000003f);
+            World.PlaySoundAt(new AssetLocation("sounds/block/anvil1"), SidedPos.XYZ.X, SidedPos.XYZ.Y, SidedPos.XYZ.Z, null, false, 16f, 0.2f);
         }
     }
 }
