@@ -254,26 +254,26 @@ namespace pelvirio.src.common.entity
             {
                 if (WatchedAttributes.GetBool("vc-machine-input-forward") == true || WatchedAttributes.GetBool("vc-machine-input-backward") == true)
                 {
-                    double num3 = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                    double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
 
                     if (GetTierEngine() == 1)
                     {
-                        num3 += (num3 * 1.0);
+                        movespeed += (movespeed * 1.0);
                     }
                     else if (GetTierEngine() == 2)
                     {
-                        num3 += (num3 * 2.0);
+                        movespeed += (movespeed * 2.0);
                     }
                     else if (GetTierEngine() == 3)
                     {
-                        num3 += (num3 * 3.0);
+                        movespeed += (movespeed * 3.0);
                     }
 
-                    double nowvar = (WatchedAttributes.GetBool("vc-machine-input-forward") == true ? -num3 : 0.0f) + (WatchedAttributes.GetBool("vc-machine-input-backward") == true ? num3 * 0.5 : 0.0f);
-                    double nowvar2 = 0.0f;
-                    double num4 = Math.Cos(Math.PI / 2 - ServerPos.Yaw);
-                    double num5 = Math.Sin(Math.PI / 2 - ServerPos.Yaw);
-                    controls.WalkVector.Set(nowvar2 * num4 - nowvar * num5, 0.0f, nowvar2 * num5 + nowvar * num4);
+                    double forwardSpeed = (WatchedAttributes.GetBool("vc-machine-input-forward") == true ? -movespeed : 0.0f) + (WatchedAttributes.GetBool("vc-machine-input-backward") == true ? movespeed * 0.5 : 0.0f);
+                    double strafeSpeed = 0.0f;
+                    double offsetX = Math.Cos(Math.PI / 2 - ServerPos.Yaw);
+                    double offsetZ = Math.Sin(Math.PI / 2 - ServerPos.Yaw);
+                    controls.WalkVector.Set(strafeSpeed * offsetX - forwardSpeed * offsetZ, 0.0f, strafeSpeed * offsetZ + forwardSpeed * offsetX);
                     double walkSpeedMultiplier = GetWalkSpeedMultiplier(0.3f);
                     motionDelta.Set(motionDelta.X + (controls.WalkVector.X * walkSpeedMultiplier - motionDelta.X) * liquidBlock.DragMultiplier, 0.0f, motionDelta.Z + (controls.WalkVector.Z * walkSpeedMultiplier - motionDelta.Z) * liquidBlock.DragMultiplier);
                     ServerPos.Motion.Add(motionDelta.X, 0.0f, motionDelta.Z);
@@ -287,23 +287,23 @@ namespace pelvirio.src.common.entity
                 {
                     if (WatchedAttributes.GetBool("vc-machine-input-moveup") == true)
                     {
-                        double num3 = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                        double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
 
                         if (GetTierModule() == 1)
                         {
-                            num3 += (num3 * 0.33);
+                            movespeed += (movespeed * 0.33);
                         }
                         else if (GetTierModule() == 2)
                         {
-                            num3 += (num3 * 0.66);
+                            movespeed += (movespeed * 0.66);
                         }
                         else if (GetTierModule() == 3)
                         {
-                            num3 += (num3 * 1.0);
+                            movespeed += (movespeed * 1.0);
                         }
 
-                        double nowvar = (num3 / 2.0f);
-                        ServerPos.Motion.Add(new Vec3d(0.0f, nowvar, 0.0f));
+                        double verticalSpeed = (movespeed / 2.0f);
+                        ServerPos.Motion.Add(new Vec3d(0.0f, verticalSpeed, 0.0f));
                     }
                 }
             }
@@ -315,23 +315,23 @@ namespace pelvirio.src.common.entity
                     {
                         if (WatchedAttributes.GetBool("vc-machine-input-moveup") == true)
                         {
-                            double num3 = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                            double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
 
                             if (GetTierModule() == 1)
                             {
-                                num3 += (num3 * 0.33);
+                                movespeed += (movespeed * 0.33);
                             }
                             else if (GetTierModule() == 2)
                             {
-                                num3 += (num3 * 0.66);
+                                movespeed += (movespeed * 0.66);
                             }
                             else if (GetTierModule() == 3)
                             {
-                                num3 += (num3 * 1.0);
+                                movespeed += (movespeed * 1.0);
                             }
 
-                            double nowvar = (num3 / 2.0f);
-                            ServerPos.Motion.Add(new Vec3d(0.0f, nowvar, 0.0f));
+                            double verticalSpeed = (movespeed / 2.0f);
+                            ServerPos.Motion.Add(new Vec3d(0.0f, verticalSpeed, 0.0f));
                         }
                     }
                 }
@@ -345,23 +345,23 @@ namespace pelvirio.src.common.entity
             {
                 if (WatchedAttributes.GetBool("vc-machine-input-movedown") == true)
                 {
-                    double num3 = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                    double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
 
                     if (GetTierModule() == 1)
                     {
-                        num3 += (num3 * 0.33);
+                        movespeed += (movespeed * 0.33);
                     }
                     else if (GetTierModule() == 2)
                     {
-                        num3 += (num3 * 0.66);
+                        movespeed += (movespeed * 0.66);
                     }
                     else if (GetTierModule() == 3)
                     {
-                        num3 += (num3 * 1.0);
+                        movespeed += (movespeed * 1.0);
                     }
 
-                    double nowvar = -(num3 / 2.0f);
-                    ServerPos.Motion.Add(new Vec3d(0.0f, nowvar, 0.0f));
+                    double verticalSpeed = -(movespeed / 2.0f);
+                    ServerPos.Motion.Add(new Vec3d(0.0f, verticalSpeed, 0.0f));
                 }
             }
         }
@@ -476,8 +476,8 @@ namespace pelvirio.src.common.entity
             }
 
             this.World.SpawnItemEntity(itemstack, this.MountPosition, null);
-            int[] animals = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
-            this.inventory.DropSlots(MountPosition, animals);
+            int[] storageSlots = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
+            this.inventory.DropSlots(MountPosition, storageSlots);
 
             //Not show message for other players
             AllowDespawn = true;
@@ -553,8 +553,8 @@ namespace pelvirio.src.common.entity
             }
 
             this.World.SpawnItemEntity(itemstack, this.MountPosition, null);
-            int[] animals = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
-            this.inventory.DropSlots(MountPosition, animals);
+            int[] storageSlots = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
+            this.inventory.DropSlots(MountPosition, storageSlots);
 
             //Not show message for other players
             AllowDespawn = true;
@@ -630,8 +630,8 @@ namespace pelvirio.src.common.entity
             }
 
             this.World.SpawnItemEntity(itemstack, this.MountPosition, null);
-            int[] animals = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
-            this.inventory.DropSlots(MountPosition, animals);
+            int[] storageSlots = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
+            this.inventory.DropSlots(MountPosition, storageSlots);
 
             //Not show message for other players
             AllowDespawn = true;
@@ -707,8 +707,8 @@ namespace pelvirio.src.common.entity
             }
 
             this.World.SpawnItemEntity(itemstack, this.MountPosition, null);
-            int[] animals = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
-            this.inventory.DropSlots(MountPosition, animals);
+            int[] storageSlots = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
+            this.inventory.DropSlots(MountPosition, storageSlots);
 
             //Not show message for other players
             AllowDespawn = true;
@@ -784,8 +784,8 @@ namespace pelvirio.src.common.entity
             }
 
             this.World.SpawnItemEntity(itemstack, this.MountPosition, null);
-            int[] animals = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
-            this.inventory.DropSlots(MountPosition, animals);
+            int[] storageSlots = new int[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32 };
+            this.inventory.DropSlots(MountPosition, storageSlots);
 
             //Not show message for other players
             AllowDespawn = true;

@@ -557,7 +557,7 @@ namespace pelvirio.src.common.entity
             }
             if (WatchedAttributes.GetBool("vc-machine-input-forward", false))
             {
-                Block blockAccesser = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05f), (int)Pos.Z);
+                Block liquidBlock = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05f), (int)Pos.Z);
 
                 //MOVEMENT SPEED
                 double movespeed = (double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier;
@@ -574,17 +574,17 @@ namespace pelvirio.src.common.entity
                     movespeed = movespeed + (movespeed * 1.5);
                 }
 
-                double fowardSpeed = movespeed * 8.0;
+                double forwardSpeed = movespeed * 8.0;
                 double strafeSpeed = 0.0;
 
                 double offsetX = Math.Cos(Math.PI / 2 - ServerPos.Yaw);
                 double offsetZ = Math.Sin(Math.PI / 2 - ServerPos.Yaw);
 
-                controls.WalkVector.Set(strafeSpeed * offsetX - fowardSpeed * offsetZ, 0.0, strafeSpeed * offsetZ + fowardSpeed * offsetX);
+                controls.WalkVector.Set(strafeSpeed * offsetX - forwardSpeed * offsetZ, 0.0, strafeSpeed * offsetZ + forwardSpeed * offsetX);
 
                 float basespeed = 0.3f;
                 double slipperyness = (double)GetWalkSpeedMultiplier((double)basespeed);
-                motionDelta.Set(motionDelta.X + (controls.WalkVector.X * slipperyness - motionDelta.X) * blockAccesser.DragMultiplier, 0.0, motionDelta.Z + (controls.WalkVector.Z * slipperyness - motionDelta.Z) * blockAccesser.DragMultiplier);
+                motionDelta.Set(motionDelta.X + (controls.WalkVector.X * slipperyness - motionDelta.X) * liquidBlock.DragMultiplier, 0.0, motionDelta.Z + (controls.WalkVector.Z * slipperyness - motionDelta.Z) * liquidBlock.DragMultiplier);
                 ServerPos.Motion.Add(motionDelta.X, 0.0, motionDelta.Z);
 
                 controls.CalcMovementVectors(ServerPos, dt);
