@@ -95,7 +95,7 @@ namespace pelvirio.src.common.item
                 //Stored name and state
                 if (slot.Itemstack.Attributes.HasAttribute("vc-machine-visual-stored-name"))
                 {
-                    this.storedName = slot.Itemstack.Attributes.GetString("vc-machine-visual-stored-name", default(string));
+                    this.storedName = slot.Itemstack.Attributes.GetString("vc-machine-visual-stored-name");
                 }
                 else
                 {
@@ -381,15 +381,15 @@ namespace pelvirio.src.common.item
                 EntityProperties entityType = byEntity.World.GetEntityType(new AssetLocation("pelvirio:entitythrownflyingairship"));
                 Entity entity = byEntity.World.ClassRegistry.CreateEntity(entityType);
                 ((EntityThrownMachineFlyingVC)entity).FiredBy = byEntity;
-                float num = 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f);
-                double x = byEntity.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)num * 0.75;
-                double x2 = byEntity.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)num * 0.75;
-                Vec3d xyz = byEntity.ServerPos.XYZ.Add(0.0, (double)byEntity.LocalEyePos.Y, 0.0);
-                Vec3d vec3d = xyz.AheadCopy(1.0, byEntity.ServerPos.Pitch + x, byEntity.ServerPos.Yaw + x2);
-                Vec3d vec3d2 = (vec3d - xyz) * 0.5;
+                float acc = 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f);
+                double dev = byEntity.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * acc * 0.75;
+                double dev2 = byEntity.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * acc * 0.75;
+                Vec3d pos = byEntity.ServerPos.XYZ.Add(0.0, byEntity.LocalEyePos.Y, 0.0);
+                Vec3d aheadPos = pos.AheadCopy(1.0, byEntity.ServerPos.Pitch + dev, byEntity.ServerPos.Yaw + dev2);
+                Vec3d velocity = (aheadPos - pos) * 0.5;
                 entity.ServerPos.Yaw = byEntity.ServerPos.Yaw;
-                entity.ServerPos.SetPos(byEntity.ServerPos.BehindCopy(0.21).XYZ.Add(0.0, (double)byEntity.LocalEyePos.Y, 0.0));
-                entity.ServerPos.Motion.Set(vec3d2);
+                entity.ServerPos.SetPos(byEntity.ServerPos.BehindCopy(0.21).XYZ.Add(0.0, byEntity.LocalEyePos.Y, 0.0));
+                entity.ServerPos.Motion.Set(velocity);
                 entity.Pos.SetFrom(entity.ServerPos);
                 entity.World = byEntity.World;
                 entity.WatchedAttributes.SetString("vc-machine-status-owner", this.owner);
@@ -398,9 +398,9 @@ namespace pelvirio.src.common.item
                     entity.WatchedAttributes.SetString("vc-machine-visual-stored-name", this.storedName);
                     entity.WatchedAttributes.SetBool("vc-machine-status-broken", this.isBroken);
                     entity.WatchedAttributes.SetBool("vc-machine-status-autorun", this.autorunOn);
-                    entity.WatchedAttributes.SetInt("vc-machine-tier-frame", (int)3);
-                    entity.WatchedAttributes.SetInt("vc-machine-tier-engine", (int)3);
-                    entity.WatchedAttributes.SetInt("vc-machine-tier-module", (int)3);
+                    entity.WatchedAttributes.SetInt("vc-machine-tier-frame", 3);
+                    entity.WatchedAttributes.SetInt("vc-machine-tier-engine", 3);
+                    entity.WatchedAttributes.SetInt("vc-machine-tier-module", 3);
                     entity.WatchedAttributes.SetInt("vc-machine-fuel-burntimeactive", this.burntimeActive);
                     entity.WatchedAttributes.SetInt("vc-machine-fuel-burntimetotal", this.burntimeTotal);
                     entity.WatchedAttributes.SetInt("vc-machine-fuel-energyactive", this.energyActive);
