@@ -333,103 +333,103 @@ namespace pelvirio.src.common
                 }
 
                 World.PlaySoundAt(new AssetLocation("sounds/player/throw"), this, null, false, 8);
-                EntityProperties to;
+                EntityProperties machineType;
 
                 if (itemspawnvariant == 0)
                 {
-                    to = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv0"));
+                    machineType = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv0"));
                 }
                 else if (itemspawnvariant == 1)
                 {
-                    to = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv1"));
+                    machineType = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv1"));
                 }
                 else if (itemspawnvariant == 2)
                 {
-                    to = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv2"));
+                    machineType = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv2"));
                 }
                 else if (itemspawnvariant == 3)
                 {
-                    to = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv3"));
+                    machineType = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv3"));
                 }
                 else if (itemspawnvariant == 4)
                 {
-                    to = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv4"));
+                    machineType = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv4"));
                 }
                 else
                 {
-                    to = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv1"));
+                    machineType = this.World.GetEntityType(new AssetLocation("pelvirio:entitymachineflyingairshipv1"));
                 }
 
-                Entity entityThrown = this.World.ClassRegistry.CreateEntity(to);
+                Entity entityMachine = this.World.ClassRegistry.CreateEntity(machineType);
                 float acc = 1 - Attributes.GetFloat("aimingAccuracy", 0.0f);
                 double rndpitch = WatchedAttributes.GetDouble("aimingRandPitch", 1) * acc * 0.75;
                 double rndyaw = WatchedAttributes.GetDouble("aimingRandYaw", 1) * acc * 0.75;
 
-                entityThrown.ServerPos.SetPos(ServerPos.XYZ.Add(-0.25f, 0.25f, -0.25f));
-                entityThrown.ServerPos.Yaw = ServerPos.Yaw;
-                entityThrown.Pos.SetFrom(entityThrown.ServerPos);
-                entityThrown.World = World;
+                entityMachine.ServerPos.SetPos(ServerPos.XYZ.Add(-0.25f, 0.25f, -0.25f));
+                entityMachine.ServerPos.Yaw = ServerPos.Yaw;
+                entityMachine.Pos.SetFrom(entityMachine.ServerPos);
+                entityMachine.World = World;
 
-                entityThrown.WatchedAttributes.SetString("vc-machine-status-owner", owner);
-                entityThrown.WatchedAttributes.SetString("vc-machine-visual-stored-name", storedName);
+                entityMachine.WatchedAttributes.SetString("vc-machine-status-owner", owner);
+                entityMachine.WatchedAttributes.SetString("vc-machine-visual-stored-name", storedName);
 
-                entityThrown.WatchedAttributes.SetBool("vc-machine-status-broken", isBroken);
-                entityThrown.WatchedAttributes.SetBool("vc-machine-status-autorun", autorunOn);
+                entityMachine.WatchedAttributes.SetBool("vc-machine-status-broken", isBroken);
+                entityMachine.WatchedAttributes.SetBool("vc-machine-status-autorun", autorunOn);
 
-                entityThrown.WatchedAttributes.SetInt("vc-machine-tier-frame", tierFrame);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-tier-engine", tierEngine);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-tier-module", tierModule);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-tier-frame", tierFrame);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-tier-engine", tierEngine);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-tier-module", tierModule);
 
-                entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-burntimeactive", burntimeActive);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-burntimetotal", burntimeTotal);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-energyactive", energyActive);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-durabilityactive", durabilityActive);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-burntimeactive", burntimeActive);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-burntimetotal", burntimeTotal);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-energyactive", energyActive);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-durabilityactive", durabilityActive);
 
                 if (tierFrame == 0)
                 {
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 50);
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 100);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 50);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 100);
                 }
                 if (tierFrame == 1)
                 {
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 100);
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 133);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 100);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 133);
                 }
                 if (tierFrame == 2)
                 {
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 150);
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 166);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 150);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 166);
                 }
                 if (tierFrame == 3)
                 {
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 200);
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 200);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-energytotal", 200);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-durabilitytotal", 200);
                 }
 
                 if (machinevariant == 0)
                 {
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-energyactive", 200);
-                    entityThrown.WatchedAttributes.SetInt("vc-machine-fuel-durabilityactive", 200);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-energyactive", 200);
+                    entityMachine.WatchedAttributes.SetInt("vc-machine-fuel-durabilityactive", 200);
                 }
 
-                entityThrown.WatchedAttributes.SetInt("vc-machine-module-maxaltitude", maxAltitude);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-module-maxaltitude", maxAltitude);
 
-                entityThrown.WatchedAttributes.SetItemstack("vc-invslot0", slot0);
-                entityThrown.WatchedAttributes.SetString("vc-nameslot0", slot0name);
+                entityMachine.WatchedAttributes.SetItemstack("vc-invslot0", slot0);
+                entityMachine.WatchedAttributes.SetString("vc-nameslot0", slot0name);
 
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-model-frame", modelFrame);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-model-engine", modelEngine);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-model-module", modelModule);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-model-base", modelBase);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-frame", modelFrame);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-engine", modelEngine);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-module", modelModule);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-base", modelBase);
 
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-texture-frame", textureFrame);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-texture-engine", textureEngine);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-texture-module", textureModule);
-                entityThrown.WatchedAttributes.SetInt("vc-machine-visual-texture-base", textureBase);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-texture-frame", textureFrame);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-texture-engine", textureEngine);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-texture-module", textureModule);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-visual-texture-base", textureBase);
 
-                entityThrown.WatchedAttributes.SetInt("vc-machine-machine-variant", machinevariant);
+                entityMachine.WatchedAttributes.SetInt("vc-machine-machine-variant", machinevariant);
 
-                World.SpawnEntity(entityThrown);
+                World.SpawnEntity(entityMachine);
             }
             AllowDespawn = true;
             base.Die(reason, damageSourceForDeath);
