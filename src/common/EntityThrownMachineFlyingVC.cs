@@ -361,10 +361,6 @@ namespace pelvirio.src.common
                 }
 
                 Entity entityMachine = this.World.ClassRegistry.CreateEntity(machineType);
-                float acc = 1 - Attributes.GetFloat("aimingAccuracy", 0.0f);
-                double rndpitch = WatchedAttributes.GetDouble("aimingRandPitch", 1) * acc * 0.75;
-                double rndyaw = WatchedAttributes.GetDouble("aimingRandYaw", 1) * acc * 0.75;
-
                 entityMachine.ServerPos.SetPos(ServerPos.XYZ.Add(-0.25f, 0.25f, -0.25f));
                 entityMachine.ServerPos.Yaw = ServerPos.Yaw;
                 entityMachine.Pos.SetFrom(entityMachine.ServerPos);

@@ -418,10 +418,6 @@ namespace pelvirio.src.common.entity
                 brokenSound.Dispose();
             }
 
-            EntityPlayer entityplayer = MountedBy as EntityPlayer;
-            IPlayer player = null;
-            if (entityplayer != null) player = entityplayer.World.PlayerByUid(entityplayer.PlayerUID);
-
             ItemStack itemstack;
 
             if (WatchedAttributes.GetInt("vc-machine-machine-variant") == 1)
@@ -514,10 +510,6 @@ namespace pelvirio.src.common.entity
                 brokenSound.Dispose();
             }
 
-            EntityPlayer entityplayer = MountedBy as EntityPlayer;
-            IPlayer player = null;
-            if (entityplayer != null) player = entityplayer.World.PlayerByUid(entityplayer.PlayerUID);
-
             ItemStack itemstack = new ItemStack(World.GetItem(new AssetLocation("pelvirio:machineflyingairshipv0")), 1);
 
             itemstack.Attributes.SetString("vc-machine-visual-stored-name", this.WatchedAttributes.GetString("vc-machine-visual-stored-name"));
@@ -590,10 +582,6 @@ namespace pelvirio.src.common.entity
             {
                 brokenSound.Dispose();
             }
-
-            EntityPlayer entityplayer = MountedBy as EntityPlayer;
-            IPlayer player = null;
-            if (entityplayer != null) player = entityplayer.World.PlayerByUid(entityplayer.PlayerUID);
 
             ItemStack itemstack = new ItemStack(World.GetItem(new AssetLocation("pelvirio:machineflyingairshipv1")), 1);
 
@@ -668,10 +656,6 @@ namespace pelvirio.src.common.entity
                 brokenSound.Dispose();
             }
 
-            EntityPlayer entityplayer = MountedBy as EntityPlayer;
-            IPlayer player = null;
-            if (entityplayer != null) player = entityplayer.World.PlayerByUid(entityplayer.PlayerUID);
-
             ItemStack itemstack = new ItemStack(World.GetItem(new AssetLocation("pelvirio:machineflyingairshipv2")), 1);
 
             itemstack.Attributes.SetString("vc-machine-visual-stored-name", this.WatchedAttributes.GetString("vc-machine-visual-stored-name"));
@@ -744,10 +728,6 @@ namespace pelvirio.src.common.entity
             {
                 brokenSound.Dispose();
             }
-
-            EntityPlayer entityplayer = MountedBy as EntityPlayer;
-            IPlayer player = null;
-            if (entityplayer != null) player = entityplayer.World.PlayerByUid(entityplayer.PlayerUID);
 
             ItemStack itemstack = new ItemStack(World.GetItem(new AssetLocation("pelvirio:machineflyingairshipv3")), 1);
 

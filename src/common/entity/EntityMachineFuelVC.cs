@@ -177,14 +177,6 @@ namespace pelvirio.src.common.entity
                 {
                     if (IsPoweredOn())
                     {
-                        EntityPlayer entityplayer = MountedBy as EntityPlayer ?? null;
-                        IPlayer player = null;
-
-                        if (entityplayer != null)
-                        {
-                            player = entityplayer.World.PlayerByUid(entityplayer.PlayerUID);
-                        }
-
                         InitiateFuelSystem();
                     }
                 }
@@ -288,8 +280,6 @@ namespace pelvirio.src.common.entity
         // THIS ONJECT MUST BE AN INHERITANCE OF THIS OBJECT TO USE THIS FUEL SYSTEM
         public override int GetItemBurnTime(ItemStack stack)
         {
-            ICoreClientAPI capi = Api as ICoreClientAPI;
-
             if (stack == null)
             {
                 return 0;
