@@ -55,7 +55,7 @@ namespace pelvirio.src.client
             if (entity.WatchedAttributes.HasAttribute("vc-machine-visual-render-refresh")) {
                 if (entity.WatchedAttributes.GetBool("vc-machine-visual-render-refresh") == true) {
                     TesselateShape();
-                    NetworkHandlerVC.clientChannel.SendPacket(new pelvirio.src.system.NetworkMessage_MachineRenderRefresh());
+                    NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_MachineRenderRefresh());
                     entity.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", false);
                 }
             }

@@ -99,7 +99,7 @@ namespace pelvirio.src.common.entity
 
                 sb.AppendLine(Lang.Get("pelvirio:gui-energy") + Lang.Get(": {0}/{1}", WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0), WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0)));
 
-                sb.AppendLine(Lang.Get("pelvirio:gui-durability") + Lang.Get(": {0}%", ((float)WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / (float)WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100)));
+                sb.AppendLine(Lang.Get("pelvirio:gui-durability") + Lang.Get(": {0}%", ((float)WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100)));
             }
 
             return sb.ToString();
@@ -254,7 +254,7 @@ namespace pelvirio.src.common.entity
             {
                 if (WatchedAttributes.GetBool("vc-machine-input-forward") == true || WatchedAttributes.GetBool("vc-machine-input-backward") == true)
                 {
-                    double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                    double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier);
 
                     if (GetTierEngine() == 1)
                     {
@@ -287,7 +287,7 @@ namespace pelvirio.src.common.entity
                 {
                     if (WatchedAttributes.GetBool("vc-machine-input-moveup") == true)
                     {
-                        double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                        double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier);
 
                         if (GetTierModule() == 1)
                         {
@@ -315,7 +315,7 @@ namespace pelvirio.src.common.entity
                     {
                         if (WatchedAttributes.GetBool("vc-machine-input-moveup") == true)
                         {
-                            double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                            double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier);
 
                             if (GetTierModule() == 1)
                             {
@@ -345,7 +345,7 @@ namespace pelvirio.src.common.entity
             {
                 if (WatchedAttributes.GetBool("vc-machine-input-movedown") == true)
                 {
-                    double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * (double)GlobalConstants.OverallSpeedMultiplier);
+                    double movespeed = ((double)dt * GlobalConstants.BaseMoveSpeed * controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier);
 
                     if (GetTierModule() == 1)
                     {
@@ -793,11 +793,11 @@ namespace pelvirio.src.common.entity
         {
             if (IsBroken())
             {
-                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.015f * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * (double)dt * 4.0;
+                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.015f * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * dt * 4.0;
             }
             else
             {
-                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.015f * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * (double)dt * 2.0;
+                ServerPos.Motion.Y -= (GlobalConstants.GravityPerSecond + Math.Max(0.0f, -0.015f * ServerPos.Motion.Y)) * (FeetInLiquid ? 0.33f : 1f) * dt * 2.0;
             }
         }
 

@@ -550,7 +550,7 @@ namespace pelvirio.src.common.entity
                 Block liquidBlock = World.BlockAccessor.GetBlock((int)Pos.X, (int)(Pos.Y - 0.05f), (int)Pos.Z);
 
                 //MOVEMENT SPEED
-                double movespeed = (double)dt * GlobalConstants.BaseMoveSpeed * (double)controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier;
+                double movespeed = (double)dt * GlobalConstants.BaseMoveSpeed * controls.MovespeedMultiplier * GlobalConstants.OverallSpeedMultiplier;
                 if (GetTierEngine() == 1)
                 {
                     movespeed = movespeed + (movespeed * 0.5);
@@ -573,7 +573,7 @@ namespace pelvirio.src.common.entity
                 controls.WalkVector.Set(strafeSpeed * offsetX - forwardSpeed * offsetZ, 0.0, strafeSpeed * offsetZ + forwardSpeed * offsetX);
 
                 float basespeed = 0.3f;
-                double slipperyness = (double)GetWalkSpeedMultiplier((double)basespeed);
+                double slipperyness = GetWalkSpeedMultiplier(basespeed);
                 motionDelta.Set(motionDelta.X + (controls.WalkVector.X * slipperyness - motionDelta.X) * liquidBlock.DragMultiplier, 0.0, motionDelta.Z + (controls.WalkVector.Z * slipperyness - motionDelta.Z) * liquidBlock.DragMultiplier);
                 ServerPos.Motion.Add(motionDelta.X, 0.0, motionDelta.Z);
 

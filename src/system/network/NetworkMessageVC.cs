@@ -17,7 +17,7 @@ namespace pelvirio.src.system.network
     {
         public static void ServerVCMachineMovement(IPlayer fromPlayer, NetworkMessageMachineMovement networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             entityMachine.WatchedAttributes.SetBool("vc-machine-input-forward", networkMessage.inputforward);
             entityMachine.WatchedAttributes.SetBool("vc-machine-input-backward", networkMessage.inputbackward);
@@ -33,7 +33,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachinePower(IPlayer fromPlayer, NetworkMessageMachinePower networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
             entityMachine.WatchedAttributes.SetBool("vc-machine-status-powered", networkMessage.togglepower);
         }
 
@@ -43,7 +43,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachineAutorun(IPlayer fromPlayer, NetworkMessageMachineAutorun networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
             entityMachine.WatchedAttributes.SetBool("vc-machine-status-autorun", networkMessage.toggleautorun);
         }
 
@@ -53,7 +53,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachineConvertToItem(IPlayer fromPlayer, NetworkMessageMachineConvertToItem networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
             entityMachine.ConvertMachineToItem(fromPlayer.Entity);
         }
 
@@ -63,7 +63,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachineConvertToItemV0(IPlayer fromPlayer, NetworkMessageMachineConvertToItemV0 networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
             entityMachine.ConvertMachineToItemV0(fromPlayer.Entity);
         }
 
@@ -73,7 +73,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachineConvertToItemV1(IPlayer fromPlayer, NetworkMessageMachineConvertToItemV1 networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             if (entityMachine.GetEnergyActive() >= 100)
             {
@@ -102,7 +102,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachineConvertToItemV2(IPlayer fromPlayer, NetworkMessageMachineConvertToItemV2 networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             if (entityMachine.GetEnergyActive() >= 100)
             {
@@ -131,7 +131,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVCMachineConvertToItemV3(IPlayer fromPlayer, NetworkMessageMachineConvertToItemV3 networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             if (entityMachine.GetEnergyActive() >= 100)
             {
@@ -240,8 +240,8 @@ namespace pelvirio.src.system.network
         {
             EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.EntitySelection.Entity;
 
-            ItemSlot slotPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot;
-            ItemStack stackPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot.Itemstack;
+            ItemSlot slotPlayer = fromPlayer.Entity.RightHandItemSlot;
+            ItemStack stackPlayer = fromPlayer.Entity.RightHandItemSlot.Itemstack;
             string stackUpgradeTier = stackPlayer.Collectible.FirstCodePart(1);
 
             if (stackUpgradeTier == "1")
@@ -287,8 +287,8 @@ namespace pelvirio.src.system.network
         {
             EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.EntitySelection.Entity;
 
-            ItemSlot slotPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot;
-            ItemStack stackPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot.Itemstack;
+            ItemSlot slotPlayer = fromPlayer.Entity.RightHandItemSlot;
+            ItemStack stackPlayer = fromPlayer.Entity.RightHandItemSlot.Itemstack;
             string stackUpgradeTier = stackPlayer.Collectible.FirstCodePart(1);
 
             if (stackUpgradeTier == "1")
@@ -334,8 +334,8 @@ namespace pelvirio.src.system.network
         {
             EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.EntitySelection.Entity;
 
-            ItemSlot slotPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot;
-            ItemStack stackPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot.Itemstack;
+            ItemSlot slotPlayer = fromPlayer.Entity.RightHandItemSlot;
+            ItemStack stackPlayer = fromPlayer.Entity.RightHandItemSlot.Itemstack;
             string stackUpgradeTier = stackPlayer.Collectible.FirstCodePart(1);
 
             if (stackUpgradeTier == "1")
@@ -381,8 +381,8 @@ namespace pelvirio.src.system.network
         {
             EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.EntitySelection.Entity;
 
-            ItemSlot slotPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot;
-            ItemStack stackPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot.Itemstack;
+            ItemSlot slotPlayer = fromPlayer.Entity.RightHandItemSlot;
+            ItemStack stackPlayer = fromPlayer.Entity.RightHandItemSlot.Itemstack;
             int repairPlus = 25;
 
             if (entityMachine.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) + repairPlus < entityMachine.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0))
@@ -420,8 +420,8 @@ namespace pelvirio.src.system.network
         {
             EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.EntitySelection.Entity;
 
-            ItemSlot slotPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot;
-            ItemStack stackPlayer = ((EntityAgent)fromPlayer.Entity).RightHandItemSlot.Itemstack;
+            ItemSlot slotPlayer = fromPlayer.Entity.RightHandItemSlot;
+            ItemStack stackPlayer = fromPlayer.Entity.RightHandItemSlot.Itemstack;
             int repairPlus = 25;
 
             if (entityMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) + repairPlus < entityMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0))
@@ -457,7 +457,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_MachineRenderRefresh(IPlayer fromPlayer, NetworkMessage_MachineRenderRefresh networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             entityMachine.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", false);
         }
@@ -468,7 +468,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineModelFrame(IPlayer fromPlayer, NetworkMessage_UpdateMachineModelFrame networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-frame", networkMessage.value);
             entityMachine.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
@@ -480,7 +480,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineModelEngine(IPlayer fromPlayer, NetworkMessage_UpdateMachineModelEngine networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-engine", networkMessage.value);
             entityMachine.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
@@ -492,7 +492,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineModelModule(IPlayer fromPlayer, NetworkMessage_UpdateMachineModelModule networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-module", networkMessage.value);
             entityMachine.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
@@ -504,7 +504,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineModelBase(IPlayer fromPlayer, NetworkMessage_UpdateMachineModelBase networkMessage)
         {
-            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineBaseVC entityMachine = (EntityMachineBaseVC)fromPlayer.Entity.MountedOn;
 
             entityMachine.WatchedAttributes.SetInt("vc-machine-visual-model-base", networkMessage.value);
             entityMachine.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
@@ -516,7 +516,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineTextureFrame(IPlayer fromPlayer, NetworkMessage_UpdateMachineTextureFrame networkMessage)
         {
-            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)fromPlayer.Entity.MountedOn;
 
             if (networkMessage.value == 0)
             {
@@ -558,7 +558,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineTextureEngine(IPlayer fromPlayer, NetworkMessage_UpdateMachineTextureEngine networkMessage)
         {
-            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)fromPlayer.Entity.MountedOn;
 
             if (networkMessage.value == 0)
             {
@@ -600,7 +600,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineTextureModule(IPlayer fromPlayer, NetworkMessage_UpdateMachineTextureModule networkMessage)
         {
-            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)fromPlayer.Entity.MountedOn;
 
             if (networkMessage.value == 0)
             {
@@ -642,7 +642,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineTextureBase(IPlayer fromPlayer, NetworkMessage_UpdateMachineTextureBase networkMessage)
         {
-            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)fromPlayer.Entity.MountedOn;
 
             if (networkMessage.value == 0)
             {
@@ -684,7 +684,7 @@ namespace pelvirio.src.system.network
 
         public static void ServerVC_UpdateMachineName(IPlayer fromPlayer, NetworkMessage_UpdateMachineName networkMessage)
         {
-            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)((EntityAgent)fromPlayer.Entity).MountedOn;
+            EntityMachineFuelVC entityMachine = (EntityMachineFuelVC)fromPlayer.Entity.MountedOn;
 
             if (entityMachine.GetEnergyActive() >= 10)
             {
