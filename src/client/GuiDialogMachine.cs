@@ -60,10 +60,10 @@ namespace pelvirio.src.client
             ;
 
 
-            float healthbarcalc = ((float)tree_stats.GetFloat("currenthealth", 0) / (float)tree_stats.GetFloat("maxhealth") * 58f);
-            float energybarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) / (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0) * 58f;
-            float durabilitybarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 58f;
-            float burntimebarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) / (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimetotal", 0) * 43f;
+            float healthbarcalc = (tree_stats.GetFloat("currenthealth", 0) / tree_stats.GetFloat("maxhealth") * 58f);
+            float energybarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0) * 58f;
+            float durabilitybarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 58f;
+            float burntimebarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimetotal", 0) * 43f;
             int tabshift = 175;
             int tabshift_heightmod = -10;
             int fuel_offset_y = -6;
@@ -71,58 +71,58 @@ namespace pelvirio.src.client
 
             if (curTab == 0)
             {
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-health", new object[] { }) + " : " + Math.Round((double)tree_stats.GetFloat("currenthealth", 0), 1).ToString() + " / " + tree_stats.GetFloat("maxhealth").ToString(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-health") + " : " + Math.Round(tree_stats.GetFloat("currenthealth", 0), 1).ToString() + " / " + tree_stats.GetFloat("maxhealth").ToString(),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-health", new object[] { }) + " : " + Math.Round((double)tree_stats.GetFloat("currenthealth", 0), 1).ToString() + " / " + tree_stats.GetFloat("maxhealth").ToString(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-health") + " : " + Math.Round(tree_stats.GetFloat("currenthealth", 0), 1).ToString() + " / " + tree_stats.GetFloat("maxhealth").ToString(),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad, 200, 25)
                 );
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86).WithFixedPadding(90, 5), onDrawBaseBarImage);
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86).WithFixedPadding(healthbarcalc, 5), onDrawHealthBarImage);
 
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy", new object[] { }) + " : " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy") + " : " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 28, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy", new object[] { }) + " : " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy") + " : " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 28, 200, 25)
                 );
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86 + 28).WithFixedPadding(90, 5), onDrawBaseBarImage);
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability", new object[] { }) + " : " + (((float)((float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0)) * 100.0f).ToString()) + "%",
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability") + " : " + (((float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100.0f).ToString()) + "%",
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 56, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability", new object[] { }) + " : " + (((float)((float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0)) * 100.0f).ToString()) + "%",
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability") + " : " + (((float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100.0f).ToString()) + "%",
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 56, 200, 25)
                 );
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86 + 56).WithFixedPadding(90, 5), onDrawBaseBarImage);
                 //== FUEL TAB
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-activefuel", new object[] { }),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-activefuel"),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + tabshift + 24 + pad + 151 + 20, tabshift_heightmod + 65 + pad + 56, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-activefuel", new object[] { }),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-activefuel"),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + tabshift + 24 + pad + 151 + 20, tabshift_heightmod + 65 + pad + 56, 200, 25)
                 );
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + tabshift + 190, tabshift_heightmod + 86 + 56).WithFixedPadding(60, 5), onDrawFuelBaseBarImage);
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-totalfueltime", new object[] { }),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-totalfueltime"),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 191 + pad + 151 + 13, 70 + pad + fuel_offset_y, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-totalfueltime", new object[] { }),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-totalfueltime"),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 191 + pad + 151 + 13, 70 + pad + fuel_offset_y, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get(CalcFuelTime(), new object[] { }),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get(CalcFuelTime()),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 191 + pad + 151 + 20 + CalcFuelTimePosition(), 70 + pad + 15 + fuel_offset_y, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get(CalcFuelTime(), new object[] { }),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get(CalcFuelTime()),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 191 + pad + 151 + 20 + CalcFuelTimePosition(), 70 + pad + 15 + fuel_offset_y, 200, 25)
                 );
