@@ -222,10 +222,10 @@ namespace pelvirio.src.client
                     });
                     return;
                 }
-                MeshData opaqueMesh3 = md.Clone().Clear();
-                MeshData oitMesh3 = md.Clone().Clear();
-                opaqueMesh3.AddMeshData(md, EnumChunkRenderPass.Opaque);
-                oitMesh3.AddMeshData(md, EnumChunkRenderPass.Transparent);
+                MeshData opaqueMesh = md.Clone().Clear();
+                MeshData oitMesh = md.Clone().Clear();
+                opaqueMesh.AddMeshData(md, EnumChunkRenderPass.Opaque);
+                oitMesh.AddMeshData(md, EnumChunkRenderPass.Transparent);
                 this.capi.Event.EnqueueMainThreadTask(delegate ()
                 {
                     if (this.meshRefOpaque != null) {
@@ -239,11 +239,11 @@ namespace pelvirio.src.client
                     if (this.capi.IsShuttingDown) {
                         return;
                     }
-                    if (opaqueMesh3.VerticesCount > 0) {
-                        this.meshRefOpaque = this.capi.Render.UploadMesh(opaqueMesh3);
+                    if (opaqueMesh.VerticesCount > 0) {
+                        this.meshRefOpaque = this.capi.Render.UploadMesh(opaqueMesh);
                     }
-                    if (oitMesh3.VerticesCount > 0) {
-                        this.meshRefOit = this.capi.Render.UploadMesh(oitMesh3);
+                    if (oitMesh.VerticesCount > 0) {
+                        this.meshRefOit = this.capi.Render.UploadMesh(oitMesh);
                     }
                 }, "uploadentitymesh");
             });

@@ -45,7 +45,7 @@ namespace pelvirio.src.client
         }
         protected void ComposeGuisData()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
             double pad = GuiElementItemSlotGridBase.unscaledSlotPadding;
 
@@ -61,9 +61,9 @@ namespace pelvirio.src.client
 
 
             float healthbarcalc = (tree_stats.GetFloat("currenthealth", 0) / tree_stats.GetFloat("maxhealth") * 58f);
-            float energybarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0) * 58f;
-            float durabilitybarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 58f;
-            float burntimebarcalc = (float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimetotal", 0) * 43f;
+            float energybarcalc = (float)owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) / owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0) * 58f;
+            float durabilitybarcalc = (float)owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 58f;
+            float burntimebarcalc = (float)owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) / owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-burntimetotal", 0) * 43f;
             int tabshift = 175;
             int tabshift_heightmod = -10;
             int fuel_offset_y = -6;
@@ -82,20 +82,20 @@ namespace pelvirio.src.client
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86).WithFixedPadding(90, 5), onDrawBaseBarImage);
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86).WithFixedPadding(healthbarcalc, 5), onDrawHealthBarImage);
 
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy") + " : " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy") + " : " + owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 28, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy") + " : " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-energy") + " : " + owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0).ToString() + " / " + owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energytotal", 0).ToString(),
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 28, 200, 25)
                 );
                 Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 86 + 28).WithFixedPadding(90, 5), onDrawBaseBarImage);
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability") + " : " + (((float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100.0f).ToString()) + "%",
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability") + " : " + (((float)owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100.0f).ToString()) + "%",
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 56, 200, 25)
                 );
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability") + " : " + (((float)owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100.0f).ToString()) + "%",
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-durability") + " : " + (((float)owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) / owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0) * 100.0f).ToString()) + "%",
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 16 + pad + 151 + 20, 65 + pad + 56, 200, 25)
                 );
@@ -126,15 +126,15 @@ namespace pelvirio.src.client
                     CairoFont.WhiteDetailText(),
                     ElementBounds.Fixed(engine_offset_x + 191 + pad + 151 + 20 + CalcFuelTimePosition(), 70 + pad + 15 + fuel_offset_y, 200, 25)
                 );
-                if (owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) > 0)
+                if (owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) > 0)
                 {
                     Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + tabshift + 190, tabshift_heightmod + 86 + 56).WithFixedPadding(burntimebarcalc, 5), onDrawFuelBarImage);
                 }
-                if (owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) > 0)
+                if (owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-energyactive", 0) > 0)
                 {
                     Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 114).WithFixedPadding(energybarcalc, 5), onDrawEnergyBarImage);
                 }
-                if (owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) > 0)
+                if (owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0) > 0)
                 {
                     Composers["vc-machinedialog-main-overlay"].AddDynamicCustomDraw(ElementBounds.Fixed(engine_offset_x + 190, 142).WithFixedPadding(durabilitybarcalc, 5), onDrawDurabilityBarImage);
                 }
@@ -147,12 +147,12 @@ namespace pelvirio.src.client
 
             if (curTab == 1)
             {
-                Composers["vc-machinedialog-main-overlay"].AddStaticText(owningEntity_.GetName(),
+                Composers["vc-machinedialog-main-overlay"].AddStaticText(owningMachine.GetName(),
                     CairoFont.WhiteDetailText().WithWeight(Cairo.FontWeight.Bold),
                     ElementBounds.Fixed(50 + pad, 28 + pad, 200, 25),
                     null);
 
-                if (machinenameinput != owningEntity_.GetName())
+                if (machinenameinput != owningMachine.GetName())
                 {
                     Composers["vc-machinedialog-main-overlay"].AddStaticText(Lang.Get("pelvirio:gui-new") + " :",
                         CairoFont.WhiteDetailText().WithWeight(Cairo.FontWeight.Normal),
@@ -181,7 +181,7 @@ namespace pelvirio.src.client
 
         protected void ComposeGuis()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
             double pad = GuiElementItemSlotGridBase.unscaledSlotPadding;
             string machineCustomNameTag = owningEntity.WatchedAttributes.GetTreeAttribute("nametag").GetString("name");
@@ -199,7 +199,7 @@ namespace pelvirio.src.client
 
             Composers["vc-machinedialog-main"] = capi.Gui.CreateCompo("vc-machinedialog-main", bgBounds)
                 .AddShadedDialogBG(dialogBounds, true, 5)
-                .AddDialogTitleBar(curTab == 0 ? Lang.Get("pelvirio:gui-mainmenu") + " : " + owningEntity_.MachineType() : curTab == 1 ? Lang.Get("pelvirio:gui-customizemenu") + " : " + owningEntity_.MachineType() : Lang.Get("Orrin sees all..."), OnTitleBarClose, CairoFont.WhiteSmallText().WithWeight(Cairo.FontWeight.Bold))
+                .AddDialogTitleBar(curTab == 0 ? Lang.Get("pelvirio:gui-mainmenu") + " : " + owningMachine.MachineType() : curTab == 1 ? Lang.Get("pelvirio:gui-customizemenu") + " : " + owningMachine.MachineType() : Lang.Get("Orrin sees all..."), OnTitleBarClose, CairoFont.WhiteSmallText().WithWeight(Cairo.FontWeight.Bold))
                 .AddHorizontalTabs(tabs, machineNameTag, onTabClicked, CairoFont.WhiteSmallText().WithWeight(Cairo.FontWeight.Bold), CairoFont.WhiteSmallText().WithWeight(Cairo.FontWeight.Bold), "tabs")
                 .BeginChildElements(dialogBounds);
 
@@ -239,7 +239,7 @@ namespace pelvirio.src.client
 
                 Composers["vc-machinedialog-main"].AddAutoSizeHoverText(Lang.Get("pelvirio:gui-mouseover-health"), CairoFont.WhiteDetailText(), 200, ElementBounds.Fixed(184 + pad, 64 + pad, 119, 24));
                 Composers["vc-machinedialog-main"].AddAutoSizeHoverText(Lang.Get("pelvirio:gui-mouseover-energy"), CairoFont.WhiteDetailText(), 200, ElementBounds.Fixed(184 + pad, 64 + pad + 28, 119, 24));
-                Composers["vc-machinedialog-main"].AddAutoSizeHoverText(Lang.Get("pelvirio:gui-mouseover-durability", owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0), owningEntity_.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0)), CairoFont.WhiteDetailText(), 200, ElementBounds.Fixed(184 + pad, 64 + pad + 56, 119, 24));
+                Composers["vc-machinedialog-main"].AddAutoSizeHoverText(Lang.Get("pelvirio:gui-mouseover-durability", owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilityactive", 0), owningMachine.WatchedAttributes.GetInt("vc-machine-fuel-durabilitytotal", 0)), CairoFont.WhiteDetailText(), 200, ElementBounds.Fixed(184 + pad, 64 + pad + 56, 119, 24));
             
                 Composers["vc-machinedialog-main"].AddAutoSizeHoverText(Lang.Get("pelvirio:gui-mouseover-frame"), CairoFont.WhiteDetailText(), 200, ElementBounds.Fixed(184 + pad, 30 + pad + 129, 119, 14));
                 Composers["vc-machinedialog-main"].AddAutoSizeHoverText(Lang.Get("pelvirio:gui-mouseover-engine"), CairoFont.WhiteDetailText(), 200, ElementBounds.Fixed(184 + pad, 47 + pad + 129, 119, 14));
@@ -265,7 +265,7 @@ namespace pelvirio.src.client
                 Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(93, 70).WithFixedPadding(41, 39), onDrawButtonBaseMetalImage);
                 Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(73, 86).WithFixedPadding(41, 39), onDrawButtonConnectorMetalImage);
                 Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(40, 76).WithFixedPadding(25, 25), onDrawIconPower);
-                Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(70, 181).WithFixedPadding(25, 25), onDrawIconConverToItem);
+                Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(70, 181).WithFixedPadding(25, 25), onDrawIconConvertToItem);
                
 
                 // "Frame"
@@ -467,33 +467,33 @@ namespace pelvirio.src.client
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV1, ElementBounds.Fixed(218, 88).WithFixedPadding(9, 8));
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV2, ElementBounds.Fixed(218 + buttonamount, 88).WithFixedPadding(9, 8));
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV3, ElementBounds.Fixed(218 + buttonamount * 2, 88).WithFixedPadding(9, 8));
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount * 2 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount * 2 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
                 }
                 if (owningEntity.WatchedAttributes.GetInt("vc-machine-machine-variant", 0) == 1)
                 {
                     Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(215, 86).WithFixedPadding(41, 39), onDrawButtonBaseMetalImage);
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV2, ElementBounds.Fixed(218 + buttonamount, 88).WithFixedPadding(9, 8));
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV3, ElementBounds.Fixed(218 + buttonamount * 2, 88).WithFixedPadding(9, 8));
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount * 2 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount * 2 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
                 }
                 if (owningEntity.WatchedAttributes.GetInt("vc-machine-machine-variant", 0) == 2)
                 {
                     Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(215 + modelamount, 86).WithFixedPadding(41, 39), onDrawButtonBaseMetalImage);
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV1, ElementBounds.Fixed(218, 88).WithFixedPadding(9, 8));
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV3, ElementBounds.Fixed(218 + buttonamount * 2, 88).WithFixedPadding(9, 8));
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount * 2 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount * 2 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
                 }
                 if (owningEntity.WatchedAttributes.GetInt("vc-machine-machine-variant", 0) == 3)
                 {
                     Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(215 + modelamount * 2, 86).WithFixedPadding(41, 39), onDrawButtonBaseMetalImage);
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV1, ElementBounds.Fixed(218, 88).WithFixedPadding(9, 8));
                     Composers["vc-machinedialog-main"].AddSmallButton(Lang.Get("    "), OnConvertMachineToItemV2, ElementBounds.Fixed(218 + buttonamount, 88).WithFixedPadding(9, 8));
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
-                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConverToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
+                    Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(218 + buttonamount + 5, paginationvalue + 68).WithFixedPadding(25, 25), onDrawIconConvertToItem);
                 }
 
 
@@ -569,14 +569,14 @@ namespace pelvirio.src.client
                 Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(93, 70).WithFixedPadding(41, 39), onDrawButtonBaseMetalImage);
                 Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(73, 86).WithFixedPadding(41, 39), onDrawButtonConnectorMetalImage);
                 Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(40, 76).WithFixedPadding(25, 25), onDrawIconPower);
-                Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(70, 181).WithFixedPadding(25, 25), onDrawIconConverToItem);
+                Composers["vc-machinedialog-main"].AddDynamicCustomDraw(ElementBounds.Fixed(70, 181).WithFixedPadding(25, 25), onDrawIconConvertToItem);
             }
 
-            GuiElementHorizontalTabs tabe;
-            tabe = Composers["vc-machinedialog-main"].GetHorizontalTabs("tabs");
-            tabe.unscaledTabSpacing = 20;
-            tabe.unscaledTabPadding = 10;
-            tabe.activeElement = curTab;
+            GuiElementHorizontalTabs horizontalTabs;
+            horizontalTabs = Composers["vc-machinedialog-main"].GetHorizontalTabs("tabs");
+            horizontalTabs.unscaledTabSpacing = 20;
+            horizontalTabs.unscaledTabPadding = 10;
+            horizontalTabs.activeElement = curTab;
             
             Composers["vc-machinedialog-main"].Compose();
         }
@@ -586,7 +586,7 @@ namespace pelvirio.src.client
             capi.Gui.Icons.DrawWaypointStar1(ctx, 0, 0, 25, 25, GuiStyle.DialogDefaultTextColor); 
         }
 
-        private void onDrawIconConverToItem(Context ctx, ImageSurface surface, ElementBounds currentBounds)
+        private void onDrawIconConvertToItem(Context ctx, ImageSurface surface, ElementBounds currentBounds)
         {
             capi.Gui.Icons.Drawgrowshrink_svg(ctx, 0, 0, 25, 25, GuiStyle.DialogDefaultTextColor);
         }
@@ -800,35 +800,35 @@ namespace pelvirio.src.client
 
         private bool OnConvertMachineToItem()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessageMachineConvertToItem
             {
             });
-            owningEntity_.ConvertMachineToItem((EntityPlayer)owningEntity_.MountedBy);
+            owningMachine.ConvertMachineToItem((EntityPlayer)owningMachine.MountedBy);
             return true;
         }
 
         private bool OnConvertMachineToItemV0()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessageMachineConvertToItemV0
             {
             });
-            owningEntity_.ConvertMachineToItemV0((EntityPlayer)owningEntity_.MountedBy);
+            owningMachine.ConvertMachineToItemV0((EntityPlayer)owningMachine.MountedBy);
             return true;
         }
 
         private bool OnConvertMachineToItemV1()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessageMachineConvertToItemV1
             {
             });
 
-            if (owningEntity_.GetEnergyActive() >= 100)
+            if (owningMachine.GetEnergyActive() >= 100)
             {
-                owningEntity_.ConvertMachineToItemV1((EntityPlayer)owningEntity_.MountedBy);
+                owningMachine.ConvertMachineToItemV1((EntityPlayer)owningMachine.MountedBy);
             }
 
             return true;
@@ -836,30 +836,30 @@ namespace pelvirio.src.client
 
         private bool OnConvertMachineToItemV2()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessageMachineConvertToItemV2
             {
             });
 
-            if (owningEntity_.GetEnergyActive() >= 100)
+            if (owningMachine.GetEnergyActive() >= 100)
             {
-                owningEntity_.ConvertMachineToItemV2((EntityPlayer)owningEntity_.MountedBy);
+                owningMachine.ConvertMachineToItemV2((EntityPlayer)owningMachine.MountedBy);
             }
 
             return true;
         }
         private bool OnConvertMachineToItemV3()
         {
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessageMachineConvertToItemV3
             {
             });
 
-            if (owningEntity_.GetEnergyActive() >= 100)
+            if (owningMachine.GetEnergyActive() >= 100)
             {
-                owningEntity_.ConvertMachineToItemV3((EntityPlayer)owningEntity_.MountedBy);
+                owningMachine.ConvertMachineToItemV3((EntityPlayer)owningMachine.MountedBy);
             }
 
             return true;
@@ -871,10 +871,10 @@ namespace pelvirio.src.client
 
             if (machineInventory[0].Empty == false)
             {
-                EntityMachineFuelVC owningEntity_ = (EntityMachineFuelVC)owningEntity;
+                EntityMachineFuelVC owningMachine = (EntityMachineFuelVC)owningEntity;
 
                 int CombinationSecs = owningEntity.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) / 2;
-                CombinationSecs += (owningEntity_.GetItemBurnTime(machineInventory[0].Itemstack) / 2) * machineInventory[0].Itemstack.StackSize;
+                CombinationSecs += (owningMachine.GetItemBurnTime(machineInventory[0].Itemstack) / 2) * machineInventory[0].Itemstack.StackSize;
 
                 TimeSpan timeS = TimeSpan.FromSeconds(CombinationSecs);
 
@@ -927,10 +927,10 @@ namespace pelvirio.src.client
 
             if (machineInventory[0].Empty == false)
             {
-                EntityMachineFuelVC owningEntity_ = (EntityMachineFuelVC)owningEntity;
+                EntityMachineFuelVC owningMachine = (EntityMachineFuelVC)owningEntity;
 
                 int CombinationSecs = owningEntity.WatchedAttributes.GetInt("vc-machine-fuel-burntimeactive", 0) / 2;
-                CombinationSecs += (owningEntity_.GetItemBurnTime(machineInventory[0].Itemstack) / 2) * machineInventory[0].Itemstack.StackSize;
+                CombinationSecs += (owningMachine.GetItemBurnTime(machineInventory[0].Itemstack) / 2) * machineInventory[0].Itemstack.StackSize;
 
                 TimeSpan timeS = TimeSpan.FromSeconds(CombinationSecs);
 
@@ -1245,36 +1245,36 @@ namespace pelvirio.src.client
 
 
 
-        void OnUpdateMachineInfoFrame(string stringIn, int intIn)
+        void OnUpdateMachineInfoFrame(string attributeKey, int texture)
         {
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineTextureFrame
             {
-                value = intIn
+                value = texture
             });
 
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
-            if (owningEntity_.GetEnergyActive() >= 20)
+            if (owningMachine.GetEnergyActive() >= 20)
             {
-                owningEntity.WatchedAttributes.SetInt(stringIn, intIn);
+                owningEntity.WatchedAttributes.SetInt(attributeKey, texture);
                 owningEntity.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
             }
             ComposeGuis();
             ComposeGuisData();
         }
 
-        void OnUpdateMachineInfoEngine(string stringIn, int intIn)
+        void OnUpdateMachineInfoEngine(string attributeKey, int texture)
         {
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineTextureEngine
             {
-                value = intIn
+                value = texture
             });
 
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
-            if (owningEntity_.GetEnergyActive() >= 20)
+            if (owningMachine.GetEnergyActive() >= 20)
             {
-                owningEntity.WatchedAttributes.SetInt(stringIn, intIn);
+                owningEntity.WatchedAttributes.SetInt(attributeKey, texture);
                 owningEntity.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
             }
 
@@ -1282,18 +1282,18 @@ namespace pelvirio.src.client
             ComposeGuisData();
         }
 
-        void OnUpdateMachineInfoModule(string stringIn, int intIn)
+        void OnUpdateMachineInfoModule(string attributeKey, int texture)
         {
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineTextureModule
             {
-                value = intIn
+                value = texture
             });
 
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
-            if (owningEntity_.GetEnergyActive() >= 20)
+            if (owningMachine.GetEnergyActive() >= 20)
             {
-                owningEntity.WatchedAttributes.SetInt(stringIn, intIn);
+                owningEntity.WatchedAttributes.SetInt(attributeKey, texture);
                 owningEntity.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
             }
 
@@ -1301,18 +1301,18 @@ namespace pelvirio.src.client
             ComposeGuisData();
         }
 
-        void OnUpdateMachineInfoBase(string stringIn, int intIn)
+        void OnUpdateMachineInfoBase(string attributeKey, int texture)
         {
             NetworkHandlerVC.clientChannel.SendPacket(new NetworkMessage_UpdateMachineTextureBase
             {
-                value = intIn
+                value = texture
             });
 
-            EntityMachineBaseVC owningEntity_ = (EntityMachineBaseVC)owningEntity;
+            EntityMachineBaseVC owningMachine = (EntityMachineBaseVC)owningEntity;
 
-            if (owningEntity_.GetEnergyActive() >= 20)
+            if (owningMachine.GetEnergyActive() >= 20)
             {
-                owningEntity.WatchedAttributes.SetInt(stringIn, intIn);
+                owningEntity.WatchedAttributes.SetInt(attributeKey, texture);
                 owningEntity.WatchedAttributes.SetBool("vc-machine-visual-render-refresh", true);
             }
             ComposeGuis();
