@@ -28,14 +28,15 @@ namespace pelvirio.src.client
         private int cols = 0;
         private int rows = 7;
         protected int dlgHeight = 483;
+        private long machineInfoListenerId;
 
         public GuiDialogMachine(InventoryGeneric machineInventoryIn, EntityAgent owningEntityIn, ICoreClientAPI capi, int rows = 4, int cols = 4) : base("Machine Dialog", capi)
         {
             machineInventory = machineInventoryIn;
             owningEntity = owningEntityIn;
+            this.rows = rows;
             this.cols = cols;
             machinenameinput = owningEntityIn.GetName();
-            capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
         }
 
         protected void UpdateMachineInfo(float dt)
@@ -742,6 +743,7 @@ namespace pelvirio.src.client
             base.OnGuiOpened();
 
             machineInventory.SlotModified += OnInventorySlotModified;
+            machineInfoListenerId = capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
             ComposeGuis();
             ComposeGuisData();
         }
@@ -749,6 +751,7 @@ namespace pelvirio.src.client
         public override void OnGuiClosed()
         {
             machineInventory.SlotModified -= OnInventorySlotModified;
+            capi.Event.UnregisterGameTickListener(machineInfoListenerId);
             capi.Network.SendPacketClient(capi.World.Player.InventoryManager.CloseInventory(machineInventory));            
             base.OnGuiClosed();
         }

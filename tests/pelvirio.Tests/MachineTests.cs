@@ -102,6 +102,11 @@ namespace pelvirio.Tests
             Assert.Contains("vc-chatinput", dialog.MainComposer().Elements.Where(e => e.Kind == "chatinput").Select(e => e.Key));
             Assert.Equal(new[] { "OnUpdateMachineName" }, dialog.Buttons("OnUpdateMachine"));
             Assert.Equal(44, dialog.Buttons("OnUpdateTexture").Length);
+
+            dialog.TryClose();
+            Assert.DoesNotContain(host.ClientWorld.TickListeners, listener => listener.OnGameTick.Target == dialog);
+            host.UseHeldItem(P, 0.1f);
+            Assert.Single(host.ClientWorld.TickListeners, listener => listener.OnGameTick.Target == dialog);
         }
 
         [Fact]
@@ -116,6 +121,8 @@ namespace pelvirio.Tests
 
                 Assert.Equal(Enumerable.Range(1, 4 + 4 * tier), dialog.Grid("storageSlot"));
             }
+            ElementBounds storage = dialog.MainComposer().Elements.Single(e => e.Key == "storageSlot").Bounds;
+            Assert.True(storage.fixedY + storage.OuterHeight <= dialog.MainComposer().Elements.Single(e => e.Kind == "shadedbg").Bounds.fixedHeight);
         }
 
         [Fact]
