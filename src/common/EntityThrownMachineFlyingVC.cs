@@ -453,7 +453,7 @@ namespace pelvirio.src.common
             if (final || world.Rand.NextDouble() > 0.8)
             {
                 int lightness = 100 + world.Rand.Next(10);
-                this.particlesSmoke1.MinPos = pos.Add(-0.25, 0, -0.25);
+                this.particlesSmoke1.MinPos = pos.Clone().Add(-0.25, 0, -0.25);
                 this.particlesSmoke1.Color = ColorUtil.ReverseColorBytes(ColorUtil.HsvToRgba(0, 0, lightness));
                 this.particlesSmoke1.MinSize = 0.2f;
                 this.particlesSmoke1.ParticleModel = EnumParticleModel.Quad;
@@ -474,7 +474,7 @@ namespace pelvirio.src.common
             if (final || world.Rand.NextDouble() > 0.8)
             {
                 int lightness = 100 + world.Rand.Next(10);
-                this.particlesSmoke2.MinPos = pos.Add(-0.25, 0, -0.25);
+                this.particlesSmoke2.MinPos = pos.Clone().Add(-0.25, 0, -0.25);
                 this.particlesSmoke2.Color = ColorUtil.ReverseColorBytes(ColorUtil.HsvToRgba(25, 225, lightness));
                 this.particlesSmoke2.MinSize = 0.2f;
                 this.particlesSmoke2.ParticleModel = EnumParticleModel.Quad;

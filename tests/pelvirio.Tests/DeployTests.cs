@@ -2,6 +2,7 @@ using System.Linq;
 using pelvirio.src.common;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
+using Vintagestory.API.MathTools;
 using Vintagestory.Host;
 using Xunit;
 
@@ -37,6 +38,11 @@ namespace pelvirio.Tests
             host.Ticks(2);
 
             Assert.False(thrown.Alive);
+            foreach (Vec3d smokeAt in new[] { ((EntityThrownMachineFlyingVC)thrown).particlesSmoke1.MinPos, ((EntityThrownMachineFlyingVC)thrown).particlesSmoke2.MinPos })
+            {
+                Assert.Equal(thrown.Pos.X - 0.25, smokeAt.X, 6);
+                Assert.Equal(thrown.Pos.Z + 0.1, smokeAt.Z, 6);
+            }
             EntityMachineBaseVC machine = (EntityMachineBaseVC)Assert.Single(host.ServerEntities("pelvirio:entitymachineflyingairshipv1"));
             EntityMachineBaseVC copy = (EntityMachineBaseVC)host.ClientCopy(machine);
             Assert.Equal("Cloudbreaker", copy.GetName());

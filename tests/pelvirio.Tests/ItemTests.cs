@@ -75,10 +75,14 @@ namespace pelvirio.Tests
 
             string[] plain = InfoLines(host, "pelvirio:machineflyingairshipv2");
             string[] fuelNameOnly = InfoLines(host, "pelvirio:machineflyingairshipv2", stack => stack.Attributes.SetString("vc-nameslot0", "game:coke"));
+            string[] tiersOnly = InfoLines(host, "pelvirio:machineflyingairshipv2", stack => stack.Attributes.SetInt("vc-machine-tier-engine", 0));
+            string[] adminTiersOnly = InfoLines(host, "pelvirio:machineflyingairshipv0", stack => stack.Attributes.SetInt("vc-machine-tier-engine", 3));
 
             Assert.Equal(new[] { "Airship", "Place to deploy the airship", " ", "Machine Name: Airship", " ",
                 "Frame Tier: Basic", "Engine Tier: Basic", "Module Tier: Basic" }, plain);
             Assert.Equal(plain, fuelNameOnly);
+            Assert.Equal(plain, tiersOnly);
+            Assert.Contains("Machine Name: Airship", adminTiersOnly);
         }
     }
 }

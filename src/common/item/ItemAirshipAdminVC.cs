@@ -468,7 +468,7 @@ namespace pelvirio.src.common.item
             stats1 = Lang.Get("Frame Tier: 3");
             stats2 = Lang.Get("Engine Tier: 3");
             stats3 = Lang.Get("Module Tier: 3");
-            if (inSlot.Itemstack.Attributes.HasAttribute("vc-machine-tier-engine"))
+            if (inSlot.Itemstack.Attributes.HasAttribute("vc-machine-visual-stored-name"))
             {
                 dsc.AppendLine(Lang.Get("Machine Name: " + inSlot.Itemstack.Attributes.GetString("vc-machine-visual-stored-name")));
             }

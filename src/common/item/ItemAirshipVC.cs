@@ -535,7 +535,7 @@ namespace pelvirio.src.common.item
             }
 
             //Machine Name
-            if (inSlot.Itemstack.Attributes.HasAttribute("vc-machine-tier-engine"))
+            if (inSlot.Itemstack.Attributes.HasAttribute("vc-machine-visual-stored-name"))
             {
                 dsc.AppendLine(Lang.Get("Machine Name: " + inSlot.Itemstack.Attributes.GetString("vc-machine-visual-stored-name")));
             }
